@@ -105,6 +105,8 @@ namespace Nx400Recorder
         public int[] RecordedChannels = new int[0];
         /// <summary>Whether the SD-converted copies (_80_00_00) of the recordings are written too</summary>
         public bool RecordSd;
+        /// <summary>Start minute whose files are written short (a damaged recording; null = none)</summary>
+        public DateTime? DamagedStart;
 
         #endregion
 
@@ -218,6 +220,10 @@ namespace Nx400Recorder
                     .Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(s => int.Parse(s, CultureInfo.InvariantCulture)).ToArray();
                 data.RecordSd = Attr(rec, "sd", "false") == "true";
+                if (rec.Attribute("damaged") != null)
+                {
+                    data.DamagedStart = Date(rec, "damaged");
+                }
             }
             return data;
         }

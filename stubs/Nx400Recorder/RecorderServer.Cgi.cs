@@ -260,6 +260,7 @@ namespace Nx400Recorder
         private Reply FtpOn(Session s)
         {
             s.FtpOn = true;
+            System.Threading.Interlocked.Increment(ref _ftpOnCount);
             return Reply.Text(200, "RESULT=OK" + CrLf, "FTP on UID=" + s.Uid);
         }
 

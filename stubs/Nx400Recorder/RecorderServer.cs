@@ -78,6 +78,8 @@ namespace Nx400Recorder
         private int _hddStandbyReplies;
         /// <summary>Last drag-and-zoom request</summary>
         private string _lastDragZoom = "";
+        /// <summary>FTP_On requests received (any UID)</summary>
+        private int _ftpOnCount;
         /// <summary>Whether the server runs</summary>
         private volatile bool _running;
 
@@ -315,6 +317,12 @@ namespace Nx400Recorder
                 Session s;
                 return _sessions.TryGetValue(uid, out s) ? s.Step : -1;
             }
+        }
+
+        /// <summary>How many FTP_On requests were received (any UID, also released ones)</summary>
+        public int FtpOnCount
+        {
+            get { return System.Threading.Interlocked.CompareExchange(ref _ftpOnCount, 0, 0); }
         }
 
         /// <summary>

@@ -81,6 +81,7 @@ namespace Nx400Recorder
         /// for each recorded channel, each whole-minute start and each length of 1..60 minutes that ends
         /// inside the period, the files CCC_yyMMddHHmmss_MM00_00_00_00.{n3n,n3r,n3a,mp4}
         /// (and _80_00_00 for the SD-converted copies when the data file asks for them).
+        /// The files starting at the data file's "damaged" minute get no filler (a damaged, short recording).
         /// </summary>
         /// <returns>Number of files written</returns>
         public int WriteRecordings()
@@ -113,7 +114,10 @@ namespace Nx400Recorder
                                 using (FileStream file = new FileStream(Path.Combine(MasterData, name), FileMode.Create, FileAccess.Write, FileShare.None, 8192))
                                 {
                                     file.Write(header, 0, header.Length);
-                                    file.Write(filler, 0, filler.Length);
+                                    if (start != _data.DamagedStart)
+                                    {
+                                        file.Write(filler, 0, filler.Length);
+                                    }
                                 }
                                 count++;
                             }
