@@ -1,0 +1,19 @@
+#!/bin/sh
+# Starts the stand-in recorders (NX400 on 127.0.0.1:18080, FTP 18021; NX300 on 127.0.0.1:18081, FTP 18022)
+# and runs the host example for one job:  example/run.sh [--no-recorder] <job> <args...>
+# --no-recorder runs the host with the recorders stopped. The recorders' lines are prefixed with [recorder].
+set -e
+cd "$(dirname "$0")/.."
+dotnet build example/Nx400Host/Nx400Host.csproj -nologo -v q >/dev/null
+dotnet build stubs/Nx400Recorder/Nx400Recorder.csproj -nologo -v q >/dev/null
+rec=stubs/Nx400Recorder/bin/Debug/net48
+if [ "$1" = "--no-recorder" ]; then
+    shift
+else
+    mono $rec/Nx400Recorder.exe 18080 18021 $rec/Recorder.xml 2>/dev/null | sed -u 's/^/[recorder NX400] /' &
+    mono $rec/Nx400Recorder.exe 18081 18022 $rec/RecorderNX300.xml 2>/dev/null | sed -u 's/^/[recorder NX300] /' &
+    trap 'pkill -f "Nx400Recorder.exe 1808[01]" || true' EXIT INT TERM
+    sleep 3
+fi
+xvfb-run -a mono example/Nx400Host/bin/Debug/net48/Nx400Host.exe "$@"
+sleep 1
