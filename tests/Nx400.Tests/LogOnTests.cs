@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using Lorvolin.Bus.Asx.Logic.ASDBRemoteObject;
 using Lorvolin.Bus.Asx.FW.Equipments;
 using Lorvolin.Bus.Asx.Logic.Equipments.Common;
 using Lorvolin.Bus.Asx.Logic.Equipments.Nx400;
@@ -35,6 +37,69 @@ namespace Nx400.Tests
             nx400.RecorderLogOff(NetworkErrorStatus.No_Error);
             Assert.Equal("", nx400.Uid);
             Assert.DoesNotContain(uid, _fixture.Nx400.HeldUids);
+        }
+
+        [Fact]
+        public void WrongPasswordFailsAndIsLoggedWithItsMessage()
+        {
+            Nx400Component wrong = (Nx400Component)EquipmentManager.Instance.GetEquipment(7);
+            NetworkErrorEventArgs fired = null;
+            EventHandler<NetworkErrorEventArgs> handler = (sender, e) => { if (e.EquipmentId == 7) fired = e; };
+            ErrorEventManager.Instance.NetworkError += handler;
+            try
+            {
+                LogOnResult result = wrong.RecorderLogOn(LogOnCondition.LogOn);
+                Assert.Equal(LogOnResult.LoginUidFail, result);
+                Assert.Equal("", wrong.Uid);
+
+                wrong.FireNetworkErrorEvent(NetworkErrorStatus.LogonError, result);
+                Assert.Equal("NW_LOG_USER_ERR", fired.MessageId);
+                Assert.Equal(NetworkErrorStatus.LogonError, fired.Status);
+                Assert.Contains(ASDBRemoteObjectManager.Instance.ASDB.Logs, log => log.Contains("NW_LOG_USER_ERR equipment=7"));
+            }
+            finally
+            {
+                ErrorEventManager.Instance.NetworkError -= handler;
+            }
+        }
+
+        [Fact]
+        public void ExhaustedUidsAreOverUid()
+        {
+            Nx400Component nx300 = (Nx400Component)EquipmentManager.Instance.GetEquipment(RecorderFixture.Nx300Id);
+            string first = "", second = "";
+            RecorderLogOnCgiSender.AcquireRecorderUId(nx300.HostName, nx300.HttpPort, nx300.UserName, nx300.Password, false, "", 0, false, ref first);
+            RecorderLogOnCgiSender.AcquireRecorderUId(nx300.HostName, nx300.HttpPort, nx300.UserName, nx300.Password, false, "", 0, false, ref second);
+            try
+            {
+                Assert.Equal(LogOnResult.OverUid, nx300.RecorderLogOn(LogOnCondition.LogOn));
+                Assert.Equal("", nx300.Uid);
+            }
+            finally
+            {
+                RecorderLogOnCgiSender.ReleaseRecorderUId(nx300.HostName, nx300.HttpPort, false, "", 0, false, first);
+                RecorderLogOnCgiSender.ReleaseRecorderUId(nx300.HostName, nx300.HttpPort, false, "", 0, false, second);
+            }
+            Assert.Empty(_fixture.Nx300.HeldUids);
+        }
+
+        [Fact]
+        public void HealthCheckNgRefusesAnOrdinaryLogOnButNotTheDefaultOne()
+        {
+            Nx400Component nx300 = (Nx400Component)EquipmentManager.Instance.GetEquipment(RecorderFixture.Nx300Id);
+            nx300.HealthCheckResult = HealthCheckStatus.NG;
+            try
+            {
+                Assert.Equal(LogOnResult.HealthCheckFailed, nx300.RecorderLogOn(LogOnCondition.LogOn));
+                Assert.Equal(LogOnResult.HealthCheckFailed, nx300.RetryContinueRecorderLogOn());
+                Assert.Equal(LogOnResult.Success, nx300.RecorderLogOn(LogOnCondition.Default));
+            }
+            finally
+            {
+                nx300.HealthCheckResult = HealthCheckStatus.NotPerformed;
+                nx300.RecorderLogOff(NetworkErrorStatus.No_Error);
+            }
+            Assert.Empty(_fixture.Nx300.HeldUids);
         }
     }
 }
