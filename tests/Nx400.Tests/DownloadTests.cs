@@ -18,8 +18,8 @@ namespace Nx400.Tests
     [Collection("Recorder")]
     public class DownloadTests : IDisposable
     {
-        /// <summary>Equipment 3 of ASDB.xml: the NX400 stand-in with a wrong login password</summary>
-        private const int WrongPasswordId = 3;
+        /// <summary>Equipment 7 of ASDB.xml: the NX400 stand-in with a wrong login password</summary>
+        private const int WrongPasswordId = 7;
         private const string Host = "127.0.0.1_";
 
         private readonly RecorderFixture _fixture;
@@ -171,14 +171,14 @@ namespace Nx400.Tests
         [Fact]
         public void LoginFailureIsLogged()
         {
-            // Equipment 3's password is wrong: the recorder log-on fails (no FTP_On is sent) and the FTP login
+            // Equipment 7's password is wrong: the recorder log-on fails (no FTP_On is sent) and the FTP login
             // with the same account is refused with 530.
             IFtpDownload download = Query(WrongPasswordId);
             Collection<string> names = download.GetDownloadFileNames(new[] { 1 }, At("10:00"), At("10:15"), false, EXTENSION.RawFormat);
 
             Assert.Equal(1, download.SvStartDownloadFiles(names, _folder, false, false, false));
 
-            Assert.Single(ASDBRemoteObjectManager.Instance.ASDB.Logs, l => l == "SystemError SYS_LOG_DOWNLOAD_LOGIN_ERR equipment=3 camera=0 user=admin");
+            Assert.Single(ASDBRemoteObjectManager.Instance.ASDB.Logs, l => l == "SystemError SYS_LOG_DOWNLOAD_LOGIN_ERR equipment=7 camera=0 user=admin");
             Assert.Empty(Directory.GetFiles(_folder));
             Assert.Empty(_fixture.Nx400.HeldUids);
         }
