@@ -6,6 +6,7 @@ using System.Text;
 using System.Xml;
 using Lorvolin.Bus.Asx.FW.APLogLib;
 using Lorvolin.Bus.Asx.FW.Common;
+using Lorvolin.Bus.Asx.FW.Equipments;
 
 namespace Lorvolin.Bus.Asx.FW.CgiLib
 {
@@ -172,26 +173,13 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
             {
                 return text;
             }
-            object analyzer = CreateAnalyzer(cgi.Analyzer);
+            object analyzer = Activator.CreateInstance(EquipmentType.FindType(cgi.Analyzer));
             ICgiDlRetAnalyzer dlAnalyzer = analyzer as ICgiDlRetAnalyzer;
             if (dlAnalyzer != null)
             {
                 return dlAnalyzer.Analyze(url, body, status, authenticationErr);
             }
             return ((ICgiRetAnalyzer)analyzer).Analyze(text, status, authenticationErr);
-        }
-
-        private static object CreateAnalyzer(string typeName)
-        {
-            foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type type = assembly.GetType(typeName);
-                if (type != null)
-                {
-                    return Activator.CreateInstance(type);
-                }
-            }
-            throw new TypeLoadException("CGI analyzer not found: " + typeName);
         }
 
         private CgiDefinition GetDefinition(string cgiId)
