@@ -112,6 +112,7 @@ namespace Nx400Recorder
             FailOverMode = _data.FailOverMode;
             FailOverIndex = _data.FailOverIndex;
             FailOverHttpStatus = 200;
+            HealthCheckHttpStatus = 200;
             Output = Console.Out;
         }
 
@@ -179,6 +180,9 @@ namespace Nx400Recorder
 
         /// <summary>HTTP status of the fail-over CGI: 200 (normal), 403 or 404</summary>
         public int FailOverHttpStatus { get; set; }
+
+        /// <summary>HTTP status of the health-check CGI: 200 (HEALTH=OK) or an error status (HEALTH=NG)</summary>
+        public int HealthCheckHttpStatus { get; set; }
 
         /// <summary>The last drag-and-zoom request ("" if none)</summary>
         public string LastDragZoom
@@ -495,7 +499,9 @@ namespace Nx400Recorder
                 case "failover":
                     return FailOver();
                 case "healthcheck":
-                    return Reply.Text(200, "HEALTH=OK" + CrLf, null);
+                    return HealthCheckHttpStatus == 200
+                        ? Reply.Text(200, "HEALTH=OK" + CrLf, null)
+                        : Reply.Text(HealthCheckHttpStatus, "HEALTH=NG" + CrLf, "health-check answer " + HealthCheckHttpStatus);
                 case "license":
                     return WithSession(q, s => Reply.Text(200, "NXC05_LICENSE=0" + CrLf, "no licence"));
                 case "n3dllist":

@@ -11,7 +11,8 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
     /// 機器管理
     /// </summary>
     /// <remarks>
-    /// 機器 ID の機器を ASDB の機器情報から作って Load し、機器種別が挙げるコマンドの部品を作る。
+    /// 機器 ID の機器を ASDB の機器情報から作って Load し、機器種別が挙げるコマンドの部品を作る
+    /// ((IEquipment) のコンストラクタ、無ければ引数なしのコンストラクタで)。
     /// </remarks>
     public class EquipmentManager
     {
@@ -90,7 +91,11 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
                     {
                         return new CommandInfo(CommandStatus.NotSupported, null);
                     }
-                    command = (ICommand)Activator.CreateInstance(EquipmentType.FindType(className), equipment);
+                    // 機器を受け取るコンストラクタが無い部品 (カタログ情報など) は引数なしで作る
+                    Type type = EquipmentType.FindType(className);
+                    command = (ICommand)(type.GetConstructor(new[] { typeof(IEquipment) }) != null
+                        ? Activator.CreateInstance(type, equipment)
+                        : Activator.CreateInstance(type));
                     _commands[key] = command;
                 }
                 return new CommandInfo(CommandStatus.OK, command);
