@@ -32,6 +32,11 @@ namespace Nx400Host
             switch (args[0])
             {
                 case "logon": return LogOnJob.Run(rest);
+                case "catalog": return CatalogJob.Run(rest);
+                case "failover": return CatalogJob.FailOver(rest);
+                case "health": return CatalogJob.Health(rest);
+                case "window": return CatalogJob.Window(rest);
+                case "license": return CatalogJob.License(rest);
                 default:
                     Console.WriteLine("unknown job: " + args[0]);
                     return 2;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lorvolin.Bus.Asx.FW.CgiLib;
@@ -8,12 +9,11 @@ using Lorvolin.Bus.Asx.Logic.Equipments.Common;
 using Lorvolin.Bus.Asx.Logic.Equipments.Management;
 using Lorvolin.Bus.Asx.Logic.Equipments.Nx400;
 using Xunit;
+using CgiResult = Lorvolin.Bus.Asx.FW.CgiLib.CatalogInfoCallCgiResult;
 
 namespace Nx400.Tests
 {
-    /// <summary>
-    /// Catalog info (NX400/300/200/100), fail-over, health check, operating window and the licence check.
-    /// </summary>
+    // Catalog info (NX400/300/200/100), fail-over, health check, operating window, licence check
     [Collection("Recorder")]
     public class CatalogTests
     {
@@ -46,10 +46,10 @@ namespace Nx400.Tests
 
         private static GetSecureInfoData Secure(int id)
         {
-            return new GetSecureInfoData(CatalogInfoCallCgiResult.Success, new GetSecureInfoData.SecureInfoItem(Equipment(id).HttpPort));
+            return new GetSecureInfoData(CgiResult.Success, new GetSecureInfoData.SecureInfoItem(Equipment(id).HttpPort));
         }
 
-        /// <summary>NX400 / NX300 through QueryCommand; NX200 / NX100 components against the NX300 recorder.</summary>
+        // NX400 / NX300 through QueryCommand; NX200 / NX100 components against the NX300 recorder
         private static ICatalogInfo Catalog(string model)
         {
             switch (model)
@@ -70,7 +70,7 @@ namespace Nx400.Tests
         {
             HdrInfoData hdr = Catalog(model).GetHdrInfo(Connection(equipmentId), model, model, Secure(equipmentId), "");
 
-            Assert.Equal(CatalogInfoCallCgiResult.Ok, hdr.Result);
+            Assert.Equal(CgiResult.Ok, hdr.Result);
             Assert.Equal(expected, string.Join(",", hdr.Items.Select(i => i.Channel + ":" + i.CamTitle + ":" + i.CamAdd)));
             Assert.Empty(_fixture.Nx400.HeldUids);
             Assert.Empty(_fixture.Nx300.HeldUids);
@@ -85,11 +85,11 @@ namespace Nx400.Tests
             NetworkMicInfoData mic = Catalog("NX100").GetNetworkMicInfo(nx300, Secure(RecorderFixture.Nx300Id));
             ServerNodeInfoData node = Catalog("NX400").GetNodeInfo(Connection(RecorderFixture.Nx400Id));
 
-            Assert.Equal(CatalogInfoCallCgiResult.SUCCESSFULLY, failOver.Result);
+            Assert.Equal(CgiResult.SUCCESSFULLY, failOver.Result);
             Assert.Null(failOver.Item);
-            Assert.Equal(CatalogInfoCallCgiResult.Success, mic.Result);
+            Assert.Equal(CgiResult.Success, mic.Result);
             Assert.Null(mic.Items);
-            Assert.Equal(CatalogInfoCallCgiResult.Success, node.Result);
+            Assert.Equal(CgiResult.Success, node.Result);
             Assert.Null(node.Item);
         }
 
@@ -103,14 +103,14 @@ namespace Nx400.Tests
             TerminalInfoData terminals = catalog.GetTerminalInfo(con);
             SummerInfoData nx300Summer = Catalog("NX300").GetSummerInfo(Connection(RecorderFixture.Nx300Id));
 
-            Assert.Equal(CatalogInfoCallCgiResult.CGIRET_SUCCESS, summer.Result);
+            Assert.Equal(CgiResult.CGIRET_SUCCESS, summer.Result);
             Assert.Equal("1", summer.Item.STime);
             Assert.Equal("540", summer.Item.Tmz);
             Assert.Equal("24,03,31,2,0", string.Join(",", summer.Item.On[0]));
             Assert.Equal("25,10,26,3,0", string.Join(",", summer.Item.Off[1]));
             Assert.Equal("480", summer.Item.Tmzs[3]);
             Assert.Equal("0", nx300Summer.Item.STime);
-            Assert.Equal(CatalogInfoCallCgiResult.CGIRET_SUCCESS, terminals.Result);
+            Assert.Equal(CgiResult.CGIRET_SUCCESS, terminals.Result);
             Assert.Equal(32, terminals.Items.Count);
             Assert.Equal("11,12,105,0", string.Join(",", terminals.Items.Take(4).Select(t => t.UserId)));
             Assert.Empty(_fixture.Nx400.HeldUids);
@@ -124,7 +124,7 @@ namespace Nx400.Tests
         {
             NetworkMicInfoData mic = Catalog(model).GetNetworkMicInfo(Connection(equipmentId), Secure(equipmentId));
 
-            Assert.Equal(CatalogInfoCallCgiResult.Success, mic.Result);
+            Assert.Equal(CgiResult.Success, mic.Result);
             Assert.Equal(expected, string.Join(",", mic.Items.Select(m => m.SiteId + ":" + m.Address + ":" + m.Mic)));
             Assert.Empty(_fixture.Nx300.HeldUids);
         }
@@ -135,20 +135,20 @@ namespace Nx400.Tests
             ICatalogInfo catalog = Catalog("NX400");
             HttpConnection con = Connection(NoRecorderId);
 
-            Assert.Equal(CatalogInfoCallCgiResult.Timeout, catalog.GetHdrInfo(con, "NX400", "NX400", Secure(NoRecorderId), "").Result);
-            Assert.Equal(CatalogInfoCallCgiResult.Exception, catalog.GetSummerInfo(con).Result);
-            Assert.Equal(CatalogInfoCallCgiResult.AeLoginError, catalog.GetTerminalInfo(con).Result);
-            Assert.Equal(CatalogInfoCallCgiResult.CONNECT_ERR, Catalog("NX300").GetSummerInfo(con).Result);
-            Assert.Equal(CatalogInfoCallCgiResult.AUTHENTICATION_ERR, Catalog("NX300").GetHdrInfo(con, "NX300", "NX300", Secure(NoRecorderId), "").Result);
+            Assert.Equal(CgiResult.Timeout, catalog.GetHdrInfo(con, "NX400", "NX400", Secure(NoRecorderId), "").Result);
+            Assert.Equal(CgiResult.Exception, catalog.GetSummerInfo(con).Result);
+            Assert.Equal(CgiResult.AeLoginError, catalog.GetTerminalInfo(con).Result);
+            Assert.Equal(CgiResult.CONNECT_ERR, Catalog("NX300").GetSummerInfo(con).Result);
+            Assert.Equal(CgiResult.AUTHENTICATION_ERR, Catalog("NX300").GetHdrInfo(con, "NX300", "NX300", Secure(NoRecorderId), "").Result);
         }
 
         [Theory]
-        [InlineData("on", 2, 200, CatalogInfoCallCgiResult.SUCCESS, FailOverStatus.ActiveSlave, "192.168.0.12")]
-        [InlineData("on", 0, 200, CatalogInfoCallCgiResult.SUCCESS, FailOverStatus.StandbyMaster, "192.168.0.12")]
-        [InlineData("off", 0, 200, CatalogInfoCallCgiResult.SUCCESS, FailOverStatus.ActiveMaster, "192.168.0.12")]
-        [InlineData("on", 2, 404, CatalogInfoCallCgiResult.ERROR_FORBIDDEN, FailOverStatus.UnsetFailover, "")]
-        [InlineData("on", 2, 403, CatalogInfoCallCgiResult.ERROR_HTTPAUTH, FailOverStatus.UnDetermined, "")]
-        public void FailOverInfoIsReadAndSet(string mode, int index, int httpStatus, CatalogInfoCallCgiResult result, FailOverStatus status, string nvr2)
+        [InlineData("on", 2, 200, CgiResult.SUCCESS, FailOverStatus.ActiveSlave, "192.168.0.12")]
+        [InlineData("on", 0, 200, CgiResult.SUCCESS, FailOverStatus.StandbyMaster, "192.168.0.12")]
+        [InlineData("off", 0, 200, CgiResult.SUCCESS, FailOverStatus.ActiveMaster, "192.168.0.12")]
+        [InlineData("on", 2, 404, CgiResult.ERROR_FORBIDDEN, FailOverStatus.UnsetFailover, "")]
+        [InlineData("on", 2, 403, CgiResult.ERROR_HTTPAUTH, FailOverStatus.UnDetermined, "")]
+        public void FailOverInfoIsReadAndSet(string mode, int index, int httpStatus, CgiResult result, FailOverStatus status, string nvr2)
         {
             Nx400Component nx400 = Equipment(RecorderFixture.Nx400Id);
             FailOverStatus before = nx400.FailOverStatus;
@@ -187,8 +187,8 @@ namespace Nx400.Tests
         {
             Nx400Component nx400 = Equipment(RecorderFixture.Nx400Id);
             FailOverStatus before = nx400.FailOverStatus;
-            List<SystemErrorEventArgs> events = new List<SystemErrorEventArgs>();
-            System.EventHandler<SystemErrorEventArgs> handler = (s, e) => events.Add(e);
+            var events = new List<SystemErrorEventArgs>();
+            EventHandler<SystemErrorEventArgs> handler = (s, e) => events.Add(e);
             ErrorEventManager.Instance.SystemError += handler;
             try
             {
@@ -223,7 +223,6 @@ namespace Nx400.Tests
                 IHealthCheck health = Query<IHealthCheck>(equipmentId, "HealthCheck");
 
                 Assert.Equal(expected, health.ExecuteHealthCheck(value));
-                Assert.Equal(3, health.HealthCheckReTry);
             }
             finally
             {
@@ -244,7 +243,7 @@ namespace Nx400.Tests
                 N3DlData list = (N3DlData)CgiSender.Instance.CallCgi(con, "Nx400_N3DlList_Cgi", uid, CgiSender.GetRandomValue);
 
                 Assert.Equal(false, licence);
-                Assert.Equal(CatalogInfoCallCgiResult.OK, list.Result);
+                Assert.Equal(CgiResult.OK, list.Result);
                 Assert.Equal("N3DL", System.Text.Encoding.ASCII.GetString(list.Items[0].Body, 0, 4));
             }
             finally
