@@ -102,12 +102,11 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Common
         Ok = 1,
         HealthCheck_OK = 1,
         SessionAuthorized = 1,
-        /// <summary>疎通 NG</summary>
+        /// <summary>疎通 NG (応答なしを含む)</summary>
         NG = 2,
         HealthCheck_NG = 2,
         DefectiveMachine = 2,
-        /// <summary>応答なし・その他</summary>
-        Other = 3,
+        Other = 2,
         /// <summary>確認不要で OK</summary>
         RepairNepOk = 4,
     }
