@@ -13,7 +13,7 @@ else
     mono $rec/Nx400Recorder.exe 18080 18021 $rec/Recorder.xml 2>/dev/null | sed -u 's/^/[recorder NX400] /' &
     mono $rec/Nx400Recorder.exe 18081 18022 $rec/RecorderNX300.xml 2>/dev/null | sed -u 's/^/[recorder NX300] /' &
     trap 'pkill -f "Nx400Recorder.exe 1808[01]" || true' EXIT INT TERM
-    sleep 3
+    sleep 5
 fi
 xvfb-run -a mono example/Nx400Host/bin/Debug/net48/Nx400Host.exe "$@"
 sleep 1
