@@ -13,7 +13,14 @@ else
     mono $rec/Nx400Recorder.exe 18080 18021 $rec/Recorder.xml 2>/dev/null | sed -u 's/^/[recorder NX400] /' &
     mono $rec/Nx400Recorder.exe 18081 18022 $rec/RecorderNX300.xml 2>/dev/null | sed -u 's/^/[recorder NX300] /' &
     trap 'pkill -f "Nx400Recorder.exe 1808[01]" || true' EXIT INT TERM
-    sleep 5
+    # wait until both recorders listen (at most 30 s)
+    python3 -c 'import socket, time
+for port in (18080, 18081):
+    for _ in range(300):
+        try:
+            socket.create_connection(("127.0.0.1", port), 1).close(); break
+        except OSError:
+            time.sleep(0.1)'
 fi
 xvfb-run -a mono example/Nx400Host/bin/Debug/net48/Nx400Host.exe "$@"
 sleep 1
