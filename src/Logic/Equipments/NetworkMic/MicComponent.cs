@@ -33,6 +33,15 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.NetworkMic
         }
 
         /// <summary>
+        /// ネットワークマイク連携のプロパティをプレーヤーに設定する (送り先はレジストリ NetworkMic_Setting/Address_カメラID)
+        /// </summary>
+        public void SetNetworkMicCommon(AxWebMedia webMedia)
+        {
+            APLog.Print("NetworkMic", APLog.LogLevel.Info, "MicComponent.SetNetworkMicCommon() cameraId=" + _cameraId);
+            webMedia.DstHost = RegistryRemoteObjectManager.Instance.ASDB.GetStringRegistry(SECTION, "Address_" + _cameraId);
+        }
+
+        /// <summary>
         /// ネットワークマイクの機器エラーを記録して通知する
         /// </summary>
         public void FireHardwareErrorEvent(string messageId)

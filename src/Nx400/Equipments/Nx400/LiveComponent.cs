@@ -437,7 +437,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                         activeXCtrl.ReceiveWaitTime = ConstantManager.Instance.GetAsInt("4K2KCameraReceiveBufferTime");
                     }
 
-                    if (!this._equipment.InternetModeSetting
+                    else if (!this._equipment.InternetModeSetting
                         && _equipment.CameraCatalogName[activeX[num].CameraId] == Common.CameraType.MULTISENSOR_CAMERA.ToString()) {
                         //マルチセンサーカメラ対応用のバッファリング時間を読み込む
                         activeXCtrl.ReceiveWaitTime = ConstantManager.Instance.GetAsInt("MultiSensorCameraReceiveBufferTime");
@@ -784,7 +784,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                         activeXCtrl.ReceiveWaitTime = ConstantManager.Instance.GetAsInt("4K2KCameraReceiveBufferTime");
                     }
                     //マルチセンサーカメラ対応用のバッファリング時間を読み込む
-                    if (!this._equipment.InternetModeSetting
+                    else if (!this._equipment.InternetModeSetting
                         && _equipment.CameraCatalogName[activeX[num].CameraId] == Common.CameraType.MULTISENSOR_CAMERA.ToString())
                     {
                         activeXCtrl.ReceiveWaitTime = ConstantManager.Instance.GetAsInt("MultiSensorCameraReceiveBufferTime");
