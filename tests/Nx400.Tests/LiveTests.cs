@@ -14,8 +14,8 @@ namespace Nx400.Tests
     [Collection("Recorder")]
     public class LiveTests : IDisposable
     {
-        /// <summary>Equipment whose recorder is not there (ASDB.xml: port 1).</summary>
-        private const int NoRecorderId = 3;
+        /// <summary>Equipment whose recorder refuses the login (ASDB.xml: wrong password).</summary>
+        private const int RefusingId = 7;
 
         private readonly RecorderFixture _fixture;
         private readonly List<NetworkErrorEventArgs> _events = new List<NetworkErrorEventArgs>();
@@ -143,8 +143,8 @@ namespace Nx400.Tests
         [Fact]
         public void StartLive_LogOnFails_FiresLogonErrorAndReturnsFalse()
         {
-            ILive live = Live(NoRecorderId);
-            WebMediaActiveX[] players = NewPlayers(NoRecorderId, 301);
+            ILive live = Live(RefusingId);
+            WebMediaActiveX[] players = NewPlayers(RefusingId, 701);
             try
             {
                 Assert.False(live.StartLive(players, 1));
@@ -154,10 +154,10 @@ namespace Nx400.Tests
                 live.StopLive(players, NetworkErrorStatus.NoError);
             }
 
-            NetworkErrorEventArgs e = Assert.Single(Events(NoRecorderId, 0));
+            NetworkErrorEventArgs e = Assert.Single(Events(RefusingId, 0));
             Assert.Equal(NetworkErrorStatus.LogonError, e.Status);
-            Assert.Equal("NW_LOG_NWIMPOSSIBLE_ERR", e.MessageId);
-            Assert.Contains(ASDBRemoteObjectManager.Instance.ASDB.Logs, l => l.Contains("NW_LOG_NWIMPOSSIBLE_ERR equipment=3 "));
+            Assert.Equal("NW_LOG_USER_ERR", e.MessageId);
+            Assert.Contains(ASDBRemoteObjectManager.Instance.ASDB.Logs, l => l.Contains("NW_LOG_USER_ERR equipment=7 "));
             Assert.Null(players[0].LiveStartUrl);
         }
 
