@@ -17,7 +17,7 @@ namespace Nx400Host
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Nx400Host.exe <job> <equipmentId> ...   jobs: logon");
+                Console.WriteLine("usage: Nx400Host.exe <job> <equipmentId> ...   jobs: logon, live");
                 return 2;
             }
             ErrorEventManager.Instance.NetworkError += (sender, e) =>
@@ -32,6 +32,7 @@ namespace Nx400Host
             switch (args[0])
             {
                 case "logon": return LogOnJob.Run(rest);
+                case "live": return LiveJob.Run(rest);
                 default:
                     Console.WriteLine("unknown job: " + args[0]);
                     return 2;
