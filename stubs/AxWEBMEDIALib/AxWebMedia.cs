@@ -139,16 +139,25 @@ namespace AxWEBMEDIALib
         public string H264StartUrl { get; set; }
         public string H264StopUrl { get; set; }
 
+        private string _frameDate;
+        private int _frameTimeZone;
+        private int _frameMsec;
+        private string _nextFrameDate;
+        private int _nextFrameTimeZone;
+
+        /// <summary>読まれる前にフレーム位置を計算し直す (再生の部分で実装)</summary>
+        partial void RefreshFrame();
+
         /// <summary>表示中フレームの日時 ("yyyy/MM/dd HH:mm:ss:fff" 現地時刻)</summary>
-        public string FrameDate { get; protected set; }
+        public string FrameDate { get { RefreshFrame(); return _frameDate; } protected set { _frameDate = value; } }
         /// <summary>表示中フレームのタイムゾーン (分)</summary>
-        public int FrameTimeZone { get; protected set; }
+        public int FrameTimeZone { get { RefreshFrame(); return _frameTimeZone; } protected set { _frameTimeZone = value; } }
         /// <summary>表示中フレームのミリ秒 (10ms 単位の 2 桁)</summary>
-        public int FrameMsec { get; protected set; }
+        public int FrameMsec { get { RefreshFrame(); return _frameMsec; } protected set { _frameMsec = value; } }
         /// <summary>次フレームの日時 ("yyyy/MM/dd HH:mm:ss:fff" 現地時刻)</summary>
-        public string NextFrameDate { get; protected set; }
+        public string NextFrameDate { get { RefreshFrame(); return _nextFrameDate; } protected set { _nextFrameDate = value; } }
         /// <summary>次フレームのタイムゾーン (分)</summary>
-        public int NextFrameTimeZone { get; protected set; }
+        public int NextFrameTimeZone { get { RefreshFrame(); return _nextFrameTimeZone; } protected set { _nextFrameTimeZone = value; } }
 
         #endregion
 

@@ -326,7 +326,12 @@ namespace Nx400Recorder
                     }
                     break;
             }
-            if (!string.IsNullOrEmpty(frame) && frame != "AS60_UNKNOWN")
+            if (cmd == "GOTOLAST")
+            {
+                // the last recorded minute (GMT yyMMddHHmmss + hundredths)
+                s.Frame = _data.RecordEnd.AddMinutes(-1 - ParseInt(_data.TimeZone, 0)).ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + "00";
+            }
+            else if (!string.IsNullOrEmpty(frame) && frame != "AS60_UNKNOWN")
             {
                 s.Frame = frame;
             }
@@ -426,6 +431,12 @@ namespace Nx400Recorder
                 s.LiveChannels.Remove(cam);
             }
             string text = "STREAM " + (live ? "LIVE" : "PLAY") + " CAM=" + cam + " COMP=" + comp + " UID=" + s.Uid + (cmd.Length > 0 ? " CMD=" + cmd : "");
+            if (cgi == "camera")
+            {
+                // playback position of the session (GMT yyMMddHHmmss + hundredths; the recording start until a command sets it)
+                text += " FRAME=" + (s.Frame != "AS60_UNKNOWN" ? s.Frame
+                    : _data.RecordStart.AddMinutes(-ParseInt(_data.TimeZone, 0)).ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + "00");
+            }
             return Reply.Text(200, text + CrLf, text);
         }
 

@@ -33,6 +33,17 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.NetworkMic
         }
 
         /// <summary>
+        /// ネットワークマイクの音声設定 (レジストリ VoiceFormat_/VoiceBitRate_/VoiceInterval_カメラID) をプレーヤーに設定する
+        /// </summary>
+        public void SetNetworkMicCommon(AxWebMedia webMedia)
+        {
+            APLog.Print("NetworkMic", APLog.LogLevel.Info, "MicComponent.SetNetworkMicCommon() camera=" + _cameraId);
+            webMedia.VoiceFormat = RegistryRemoteObjectManager.Instance.ASDB.GetIntRegistry(SECTION, "VoiceFormat_" + _cameraId);
+            webMedia.VoiceBitRate = RegistryRemoteObjectManager.Instance.ASDB.GetIntRegistry(SECTION, "VoiceBitRate_" + _cameraId);
+            webMedia.VoiceInterval = RegistryRemoteObjectManager.Instance.ASDB.GetIntRegistry(SECTION, "VoiceInterval_" + _cameraId);
+        }
+
+        /// <summary>
         /// ネットワークマイクの機器エラーを記録して通知する
         /// </summary>
         public void FireHardwareErrorEvent(string messageId)
