@@ -32,6 +32,7 @@ namespace Nx400Host
             switch (args[0])
             {
                 case "logon": return LogOnJob.Run(rest);
+                case "play": return PlayJob.Run(rest);
                 default:
                     Console.WriteLine("unknown job: " + args[0]);
                     return 2;

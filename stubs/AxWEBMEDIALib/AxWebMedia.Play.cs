@@ -36,6 +36,8 @@ namespace AxWEBMEDIALib
         /// <summary>NextImageSync でレコーダーから得た次フレーム (GMT)</summary>
         private DateTime? _syncGmt;
         private string _aesPassword = "";
+        /// <summary>レコーダーが知らせたタイムゾーン (分、知らされるまではこの PC のもの)</summary>
+        private int? _recorderTimeZone;
 
         /// <summary>再生中か</summary>
         public bool IsPlaying
@@ -170,7 +172,7 @@ namespace AxWEBMEDIALib
                 {
                     return;
                 }
-                int timeZone = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMinutes;
+                int timeZone = _recorderTimeZone ?? (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMinutes;
                 DateTime current = CurrentGmt();
                 DateTime next = _syncGmt ?? current.AddTicks((ShowMode == SHOW_MODE_BACK ? -1 : 1) * FrameInterval.Ticks);
                 _frameDate = current.AddMinutes(timeZone).ToString("yyyy/MM/dd HH:mm:ss:fff", CultureInfo.InvariantCulture);
@@ -214,7 +216,7 @@ namespace AxWEBMEDIALib
         }
 
         /// <summary>
-        /// 画像形式に合った再生 URL をレコーダーに要求する (応答の FRAME= がレコーダーの再生位置)
+        /// 画像形式に合った再生 URL をレコーダーに要求する (応答の FRAME= がレコーダーの再生位置 (GMT)、TZ= がタイムゾーン)
         /// </summary>
         private bool RequestPullUrl(out DateTime? recorderFrame)
         {
@@ -236,7 +238,16 @@ namespace AxWEBMEDIALib
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                 {
-                    Match m = Regex.Match(reader.ReadToEnd(), @"FRAME=(\d{14})");
+                    string body = reader.ReadToEnd();
+                    Match tz = Regex.Match(body, @"TZ=(-?\d+)");
+                    if (tz.Success)
+                    {
+                        lock (_playSync)
+                        {
+                            _recorderTimeZone = int.Parse(tz.Groups[1].Value, CultureInfo.InvariantCulture);
+                        }
+                    }
+                    Match m = Regex.Match(body, @"FRAME=(\d{14})");
                     if (m.Success)
                     {
                         DateTime frame = DateTime.ParseExact(m.Groups[1].Value.Substring(0, 12), "yyMMddHHmmss", CultureInfo.InvariantCulture);

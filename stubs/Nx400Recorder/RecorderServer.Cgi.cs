@@ -436,6 +436,8 @@ namespace Nx400Recorder
                 // playback position of the session (GMT yyMMddHHmmss + hundredths; the recording start until a command sets it)
                 text += " FRAME=" + (s.Frame != "AS60_UNKNOWN" ? s.Frame
                     : _data.RecordStart.AddMinutes(-ParseInt(_data.TimeZone, 0)).ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + "00");
+                string timeZone;
+                text += " TZ=" + (_data.ChannelTimeZones.TryGetValue(cam, out timeZone) ? timeZone : _data.TimeZone);
             }
             return Reply.Text(200, text + CrLf, text);
         }
