@@ -33,6 +33,12 @@ namespace Nx400Host
             {
                 case "logon": return LogOnJob.Run(rest);
                 case "play": return PlayJob.Run(rest);
+                case "catalog": return CatalogJob.Run(rest);
+                case "failover": return CatalogJob.FailOver(rest);
+                case "health": return CatalogJob.Health(rest);
+                case "window": return CatalogJob.Window(rest);
+                case "license": return CatalogJob.License(rest);
+                case "download": return DownloadJob.Run(rest);
                 default:
                     Console.WriteLine("unknown job: " + args[0]);
                     return 2;
