@@ -33,6 +33,7 @@ namespace Nx400Host
             {
                 case "logon": return LogOnJob.Run(rest);
                 case "live": return LiveJob.Run(rest);
+                case "play": return PlayJob.Run(rest);
                 case "catalog": return CatalogJob.Run(rest);
                 case "failover": return CatalogJob.FailOver(rest);
                 case "health": return CatalogJob.Health(rest);

@@ -69,15 +69,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         public bool IsEnCrypt(string host)
         {
             APLog.Print("CgiLib", APLog.LogLevel.Debug, "HsSecurity.IsEnCrypt() host=" + host);
-            string hosts;
-            try
-            {
-                hosts = ConstantManager.Instance.GetAsString(ENCRYPT_HOSTS);
-            }
-            catch (System.Collections.Generic.KeyNotFoundException)
-            {
-                return false;
-            }
+            string hosts = ConstantManager.Instance.GetAsString(ENCRYPT_HOSTS);
             return hosts.Split(',')
                 .Select(h => h.Trim())
                 .Any(h => h.Length > 0 && string.Equals(h, host, StringComparison.OrdinalIgnoreCase));
