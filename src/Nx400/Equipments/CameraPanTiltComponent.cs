@@ -11,7 +11,7 @@ using Lorvolin.Bus.Asx.Logic.Equipments.Common;
 using Lorvolin.Bus.Asx.Logic.DataModel.OperationDataModel;
 using Lorvolin.Bus.Asx.Logic.ASDBRemoteObject;
 using System.Security;
-using Lorvolin.Bus.Asx.FW.CgiLib.HttpConnection;
+using Lorvolin.Bus.Asx.FW.CgiLib;
 
 namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 {
