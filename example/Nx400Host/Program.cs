@@ -17,7 +17,7 @@ namespace Nx400Host
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Nx400Host.exe <job> <equipmentId> ...   jobs: logon, catalog, failover, health, window, license, ptz, zoom");
+                Console.WriteLine("usage: Nx400Host.exe <job> <equipmentId> ...   jobs: logon");
                 return 2;
             }
             ErrorEventManager.Instance.NetworkError += (sender, e) =>
@@ -37,6 +37,7 @@ namespace Nx400Host
                 case "health": return CatalogJob.Health(rest);
                 case "window": return CatalogJob.Window(rest);
                 case "license": return CatalogJob.License(rest);
+                case "download": return DownloadJob.Run(rest);
                 case "ptz": return PtzJob.Run(rest);
                 case "zoom": return PtzJob.Zoom(rest);
                 default:
