@@ -40,6 +40,8 @@ namespace Nx400Host
                 case "window": return CatalogJob.Window(rest);
                 case "license": return CatalogJob.License(rest);
                 case "download": return DownloadJob.Run(rest);
+                case "ptz": return PtzJob.Run(rest);
+                case "zoom": return PtzJob.Zoom(rest);
                 default:
                     Console.WriteLine("unknown job: " + args[0]);
                     return 2;
