@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Lorvolin.Bus.Asx.FW.Equipments;
 using Lorvolin.Bus.Asx.Logic.ASDBRemoteObject;
@@ -22,20 +23,7 @@ namespace Nx400Host
             ILive live = (ILive)EquipmentManager.Instance.QueryCommand(equipmentId, "Live", null).Command;
 
             Form form = Program.CreateForm("live " + string.Join(" ", args));
-            WebMediaActiveX[] players = new WebMediaActiveX[args.Length - 1];
-            int columns = players.Length > 1 ? 2 : 1;
-            for (int i = 0; i < players.Length; i++)
-            {
-                int cameraId = int.Parse(args[i + 1]);
-                CameraModel camera = null;
-                ASDBRemoteObjectManager.Instance.ASDB.GetCameraInfo(cameraId, ref camera);
-                players[i] = (WebMediaActiveX)EquipmentManager.Instance.NewVideoActiveX(equipmentId, cameraId, "WebMedia");
-                players[i].ChannelNo = (short)camera.ChannelId;
-                players[i].Tag = i;
-                players[i].Size = new Size(330, 250);
-                players[i].Location = new Point(5 + (i % columns) * 340, 5 + (i / columns) * 260);
-                form.Controls.Add(players[i]);
-            }
+            WebMediaActiveX[] players = Program.CreatePlayers(form, equipmentId, args.Skip(1).ToList());
 
             Console.WriteLine("equipment {0}: UID before \"{1}\"", equipmentId, equipment.Uid);
             bool started = live.StartLive(players, players.Length);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 using Lorvolin.Bus.Asx.FW.Common;
 using Lorvolin.Bus.Asx.FW.DateLib;
@@ -34,20 +35,7 @@ namespace Nx400Host
             PlayComponent play = (PlayComponent)info.Command;
 
             Form form = Program.CreateForm("play");
-            List<IVideoActiveX> players = new List<IVideoActiveX>();
-            for (int i = 2; i < args.Length; i++)
-            {
-                int cameraId = int.Parse(args[i], CultureInfo.InvariantCulture);
-                CameraModel camera = new CameraModel();
-                ASDBRemoteObjectManager.Instance.ASDB.GetCameraInfo(cameraId, ref camera);
-                WebMediaActiveX ax = (WebMediaActiveX)EquipmentManager.Instance.NewVideoActiveX(equipmentId, cameraId, "WebMedia");
-                ax.ChannelNo = (short)camera.ChannelId;
-                ax.Tag = i - 2;
-                ax.SetBounds(((i - 2) % 2) * 340, ((i - 2) / 2) * 260, 330, 250);
-                form.Controls.Add(ax);
-                players.Add(ax);
-            }
-            IVideoActiveX[] activeX = players.ToArray();
+            IVideoActiveX[] activeX = Program.CreatePlayers(form, equipmentId, args.Skip(2).ToList());
             int screens = activeX.Length;
             Step(nx400, activeX, "start play", () => play.StartPlay(activeX, screens));
             // the date given is the recorder's local time (the time zone its frames come with)

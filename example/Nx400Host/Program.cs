@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Drawing;
 using System.Windows.Forms;
+using Lorvolin.Bus.Asx.FW.Equipments;
 using Lorvolin.Bus.Asx.FW.Exceptions;
+using Lorvolin.Bus.Asx.Logic.ASDBRemoteObject;
+using Lorvolin.Bus.Asx.Logic.DataModel.OperationDataModel;
 using Lorvolin.Bus.Asx.Logic.Equipments.Common;
 
 namespace Nx400Host
@@ -17,7 +22,7 @@ namespace Nx400Host
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Nx400Host.exe <job> <equipmentId> ...   jobs: logon, live");
+                Console.WriteLine("usage: Nx400Host.exe <job> <equipmentId> ...   jobs: logon, live, play, ptz, zoom, download, catalog, failover, health, window, license");
                 return 2;
             }
             ErrorEventManager.Instance.NetworkError += (sender, e) =>
@@ -56,6 +61,26 @@ namespace Nx400Host
             Form form = new Form { Text = "Nx400Host - " + title, ClientSize = new Size(680, 520) };
             form.Show();
             return form;
+        }
+
+        /// <summary>
+        /// One player per camera from the equipment (NewVideoActiveX), on the form, two a row
+        /// </summary>
+        public static WebMediaActiveX[] CreatePlayers(Form form, int equipmentId, IList<string> cameraIds)
+        {
+            WebMediaActiveX[] players = new WebMediaActiveX[cameraIds.Count];
+            for (int i = 0; i < players.Length; i++)
+            {
+                int cameraId = int.Parse(cameraIds[i], CultureInfo.InvariantCulture);
+                CameraModel camera = null;
+                ASDBRemoteObjectManager.Instance.ASDB.GetCameraInfo(cameraId, ref camera);
+                players[i] = (WebMediaActiveX)EquipmentManager.Instance.NewVideoActiveX(equipmentId, cameraId, "WebMedia");
+                players[i].ChannelNo = (short)camera.ChannelId;
+                players[i].Tag = i;
+                players[i].SetBounds(5 + (i % 2) * 340, 5 + (i / 2) * 260, 330, 250);
+                form.Controls.Add(players[i]);
+            }
+            return players;
         }
 
         /// <summary>
