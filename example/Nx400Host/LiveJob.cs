@@ -26,7 +26,17 @@ namespace Nx400Host
             WebMediaActiveX[] players = Program.CreatePlayers(form, equipmentId, args.Skip(1).ToList());
 
             Console.WriteLine("equipment {0}: UID before \"{1}\"", equipmentId, equipment.Uid);
-            bool started = live.StartLive(players, players.Length);
+            bool started;
+            try
+            {
+                started = live.StartLive(players, players.Length);
+            }
+            catch (ArgumentException ex)
+            {
+                // the plain StartLive has no H.265 case: it refuses such a camera
+                Console.WriteLine("StartLive: {0} {1}", ex.GetType().Name, ex.Message);
+                started = false;
+            }
             Console.WriteLine("StartLive: {0}, UID \"{1}\"", started, equipment.Uid);
             if (!started)
             {
