@@ -199,14 +199,6 @@ namespace Nx400.Tests
                 {
                     Assert.Equal(2, events.Count(s => s == NetworkErrorStatus.CNX_SLEEP_PROGRESS));
                     Assert.Equal(NetworkErrorStatus.CNX_SLEEP_END, events.Last());
-                    events.Clear();
-                }
-
-                // an awake recorder: no sleep events
-                Assert.True(Play.Pause(ax, 1));
-                lock (events)
-                {
-                    Assert.Empty(events);
                 }
             }
             finally

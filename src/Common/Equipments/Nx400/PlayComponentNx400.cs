@@ -1523,7 +1523,6 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
                 PlayCgiRet cgiRet = new PlayCgiRet();
                 HttpConnection httpConnection;
-                bool hddSlept = false;
                 //***** 高速再生の滑らか再生モード起動判定 *****
                 int smoothFastPlayCount = this._equipment.SmoothFastPlayCount;      // 高速再生の滑らか再生機能最大再生台数取得
                 if (0 != smoothFastPlayModeReg && screenNumber <= smoothFastPlayCount)
@@ -1684,7 +1683,6 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                                     {
                                         APLog.Print(Nx400LogType.logType, APLog.LogLevel.FUNCTION, "PlayComponentNx400.SendPlayCgi() HDD sleep.");
                                         _equipment.Status.Data.Sleep = true;
-                                        hddSlept = true;
                                         _equipment.FireNetworkErrorEvent(NetworkErrorStatus.CNX_SLEEP_PROGRESS, LogOnResult.SUCCESS, 0, false);
 
                                         int waitCount = 1;
@@ -1756,11 +1754,8 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                         playInfo.AxStep = PLAY_RET_NG;
                     }
 
-                    if (hddSlept)
-                    {
-                        _equipment.Status.Data.Sleep = false;
-                        _equipment.FireNetworkErrorEvent(NetworkErrorStatus.CNX_SLEEP_END, LogOnResult.SUCCESS, 0, false);
-                    }
+                    _equipment.Status.Data.Sleep = false;
+                    _equipment.FireNetworkErrorEvent(NetworkErrorStatus.CNX_SLEEP_END, LogOnResult.SUCCESS, 0, false);
                 }
             };
 
