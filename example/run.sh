@@ -10,7 +10,7 @@ rec=stubs/Nx400Recorder/bin/Debug/net48
 if [ "$1" = "--no-recorder" ]; then
     shift
 else
-    mono $rec/Nx400Recorder.exe 18080 18021 $rec/Recorder.xml 2>/dev/null | sed -u 's/^/[recorder NX400] /' &
+    mono $rec/Nx400Recorder.exe 18080 18021 $rec/Recorder.xml --camera-ports 2>/dev/null | sed -u 's/^/[recorder NX400] /' &
     mono $rec/Nx400Recorder.exe 18081 18022 $rec/RecorderNX300.xml 2>/dev/null | sed -u 's/^/[recorder NX300] /' &
     trap 'pkill -f "Nx400Recorder.exe 1808[01]" || true' EXIT INT TERM
     # wait until both recorders listen (at most 30 s)
