@@ -17,16 +17,9 @@ namespace Nx400Host
     {
         public static int Run(string[] args)
         {
-            int equipmentId = int.Parse(args[0], CultureInfo.InvariantCulture);
-            int channel = int.Parse(args[1], CultureInfo.InvariantCulture);
-            Nx400Component nx400 = LogOn(equipmentId);
-            if (nx400 == null)
+            return WhileLoggedOn(args, "CameraPanTilt", (command, nx400, channel) =>
             {
-                return 1;
-            }
-            try
-            {
-                ICameraPanTilt panTilt = (ICameraPanTilt)Query(equipmentId, "CameraPanTilt");
+                ICameraPanTilt panTilt = (ICameraPanTilt)command;
 
                 Print("Right(ch{0}) held 2.5 s: Pt_Right_Cgi now and every second", channel);
                 panTilt.Right(channel, 0);
@@ -50,26 +43,14 @@ namespace Nx400Host
                     channel, nx400.HostName, 60000 + channel);
                 panTilt.DragAndZoom(channel, 100, 80, 400, 300);
                 Thread.Sleep(300);
-            }
-            finally
-            {
-                LogOff(nx400);
-            }
-            return 0;
+            });
         }
 
         public static int Zoom(string[] args)
         {
-            int equipmentId = int.Parse(args[0], CultureInfo.InvariantCulture);
-            int channel = int.Parse(args[1], CultureInfo.InvariantCulture);
-            Nx400Component nx400 = LogOn(equipmentId);
-            if (nx400 == null)
+            return WhileLoggedOn(args, "CameraZoom", (command, nx400, channel) =>
             {
-                return 1;
-            }
-            try
-            {
-                ICameraZoom zoom = (ICameraZoom)Query(equipmentId, "CameraZoom");
+                ICameraZoom zoom = (ICameraZoom)command;
 
                 Print("Tele(ch{0}) held 2.5 s: Zoom_Tele_Cgi now and every second", channel);
                 zoom.Tele(channel, 0);
@@ -88,6 +69,24 @@ namespace Nx400Host
                 Print("Reset(ch{0}): Zoom_Reset_Cgi once", channel);
                 zoom.Reset(channel, 0);
                 Thread.Sleep(1500);
+            });
+        }
+
+        /// <summary>
+        /// Logs on to the equipment of args[0], runs the steps on its command for channel args[1], logs off
+        /// </summary>
+        private static int WhileLoggedOn(string[] args, string commandName, Action<ICommand, Nx400Component, int> steps)
+        {
+            int equipmentId = int.Parse(args[0], CultureInfo.InvariantCulture);
+            int channel = int.Parse(args[1], CultureInfo.InvariantCulture);
+            Nx400Component nx400 = LogOn(equipmentId);
+            if (nx400 == null)
+            {
+                return 1;
+            }
+            try
+            {
+                steps(Query(equipmentId, commandName), nx400, channel);
             }
             finally
             {
