@@ -144,7 +144,7 @@ namespace Nx400.Tests
 
                 download.StartDownloadFiles(names, _folder, true, true, false);
                 DateTime limit = DateTime.UtcNow.AddSeconds(60);
-                while (final == null && DateTime.UtcNow < limit)
+                while ((final == null || events.Count < 2 * names.Count) && DateTime.UtcNow < limit)
                 {
                     Application.DoEvents();
                     System.Threading.Thread.Sleep(20);
@@ -154,9 +154,11 @@ namespace Nx400.Tests
                 Assert.Equal(ViewerCopyResult.Succeed, final.Result);
                 Assert.True(File.Exists(Path.Combine(_folder, "n3vsetupnx.exe")));
                 string[] sd = names.Select(n => n.Insert(n.LastIndexOf('.'), "_SD")).ToArray();
-                Assert.Equal(sd.SelectMany(n => new[] { n + "|FTPDownloading", n }), events.Select(e => e.FileName + (e.Status == DownloadStatus.FTPDownloading ? "|FTPDownloading" : "")));
-                Assert.Equal(new[] { DownloadStatus.Normal, DownloadStatus.Normal, DownloadStatus.FileDamage, DownloadStatus.FTPError },
-                    events.Where(e => e.Status != DownloadStatus.FTPDownloading).Select(e => e.Status).ToArray());
+                DownloadStatus[] results = { DownloadStatus.Normal, DownloadStatus.Normal, DownloadStatus.FileDamage, DownloadStatus.FTPError };
+                // Each file's two events, not their order: Mono's X11 message queue loses the order of BeginInvoke
+                // calls when its ring buffer grows while wrapped (XEventQueue.XQueue.Grow)
+                Assert.Equal(sd.SelectMany((n, i) => new[] { n + "|" + DownloadStatus.FTPDownloading, n + "|" + results[i] }).OrderBy(n => n, StringComparer.Ordinal),
+                    events.Select(e => e.FileName + "|" + e.Status).OrderBy(n => n, StringComparer.Ordinal));
                 Assert.All(events, e => Assert.Equal(4, e.TotalCount));
                 Assert.Contains("FILE=001_240501100000_1500_80_00_00.n3r", File.ReadAllText(Path.Combine(_folder, sd[0])));
                 Assert.True(File.Exists(Path.Combine(_folder, sd[1])));
