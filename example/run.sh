@@ -10,9 +10,11 @@ rec=stubs/Nx400Recorder/bin/Debug/net48
 if [ "$1" = "--no-recorder" ]; then
     shift
 else
-    mono $rec/Nx400Recorder.exe 18080 18021 $rec/Recorder.xml --camera-ports 2>/dev/null | sed -u 's/^/[recorder NX400] /' &
-    mono $rec/Nx400Recorder.exe 18081 18022 $rec/RecorderNX300.xml 2>/dev/null | sed -u 's/^/[recorder NX300] /' &
-    trap 'pkill -f "Nx400Recorder.exe 1808[01]" || true' EXIT INT TERM
+    # the recorders' process ids (not sed's) go to a file: only they are stopped at the end
+    pids=$(mktemp)
+    trap 'kill $(cat "$pids" 2>/dev/null) 2>/dev/null || true; rm -f "$pids"' EXIT INT TERM
+    { mono $rec/Nx400Recorder.exe 18080 18021 $rec/Recorder.xml --camera-ports 2>/dev/null & echo $! >>"$pids"; } | sed -u 's/^/[recorder NX400] /' &
+    { mono $rec/Nx400Recorder.exe 18081 18022 $rec/RecorderNX300.xml 2>/dev/null & echo $! >>"$pids"; } | sed -u 's/^/[recorder NX300] /' &
     # wait until both recorders listen (at most 30 s)
     python3 -c 'import socket, time
 for port in (18080, 18081):
