@@ -80,7 +80,7 @@ namespace AxWEBMEDIALib
                 _playing = true;
                 _syncGmt = null;
             }
-            Paint();
+            PaintPlayState();
         }
 
         /// <summary>一時停止 (位置を止める)</summary>
@@ -94,7 +94,7 @@ namespace AxWEBMEDIALib
                     _playing = false;
                 }
             }
-            Paint();
+            PaintPlayState();
         }
 
         /// <summary>再生を止める (位置は残す)</summary>
@@ -144,7 +144,7 @@ namespace AxWEBMEDIALib
                 SetBase(_syncGmt ?? CurrentGmt().AddTicks(direction * FrameInterval.Ticks));
                 _syncGmt = null;
             }
-            Paint();
+            PaintPlayState();
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace AxWEBMEDIALib
         }
 
         /// <summary>状態 (モード・速度・フレーム日時) を描く</summary>
-        private void Paint()
+        private void PaintPlayState()
         {
             bool playing;
             lock (_playSync)
