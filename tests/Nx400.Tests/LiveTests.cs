@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Lorvolin.Bus.Asx.FW.Equipments;
@@ -76,6 +77,7 @@ namespace Nx400.Tests
         [InlineData(104, 4, 1, "/cgi-bin/push.cgi?UID={0}&CAM=4&CMD=START&COMP=JPEG")]
         [InlineData(103, 3, 2, "/cgi-bin/push.cgi?UID={0}&CAM=3&CMD=START&COMP=MPEG4")]
         [InlineData(101, 1, 3, "/cgi-bin/push.cgi?UID={0}&CAM=1&CMD=START&COMP=H264")]
+        [InlineData(102, 2, 5, "/cgi-bin/push.cgi?UID={0}&CAM=2&CMD=START&COMP=H265")]
         public void StartStopLive_ShowsTheFormatsStreamAndReleasesTheUid(int cameraId, int channel, int format, string path)
         {
             ILive live = Live(RecorderFixture.Nx400Id);
@@ -138,6 +140,48 @@ namespace Nx400.Tests
                 Assert.DoesNotContain(uid, _fixture.Nx400.HeldUids);
                 Assert.All(players, p => Assert.False(p.IsLive));
             }
+        }
+
+        /// <summary>Holds the shared memory's file: every shared-memory call fails (after its retries)</summary>
+        internal static FileStream HoldSharedMemory(SharedMemoryName name)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "Lorvolin", "Asx", "SharedMemory");
+            Directory.CreateDirectory(folder);
+            return new FileStream(Path.Combine(folder, name + ".bin"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+        }
+
+        /// <summary>Whether another thread can take the mutex</summary>
+        internal static bool FreeForOthers(Mutex mutex)
+        {
+            bool free = false;
+            Thread thread = new Thread(() => { free = mutex.WaitOne(0); if (free) mutex.ReleaseMutex(); });
+            thread.Start();
+            thread.Join();
+            return free;
+        }
+
+        [Fact]
+        public void SharedMemoryFails_StartAndStopLiveReleaseTheMutex()
+        {
+            ILive live = Live(RecorderFixture.Nx400Id);
+            WebMediaActiveX[] players = NewPlayers(RecorderFixture.Nx400Id, 101);
+            using (Mutex mutex = new Mutex(false))
+            {
+                using (HoldSharedMemory(SharedMemoryName.COMMON_MEMORY_AREA))
+                {
+                    Assert.False(live.StartLive(players, 1, SharedMemoryName.COMMON_MEMORY_AREA, 0, mutex, false));
+                }
+                Assert.True(FreeForOthers(mutex));
+
+                Assert.True(live.StartLive(players, 1, SharedMemoryName.COMMON_MEMORY_AREA, 0, mutex, false));
+                using (HoldSharedMemory(SharedMemoryName.COMMON_MEMORY_AREA))
+                {
+                    live.StopLive(players, NetworkErrorStatus.NoError, SharedMemoryName.COMMON_MEMORY_AREA, 0, mutex, false);
+                }
+                Assert.True(FreeForOthers(mutex));
+                Assert.True(live.StopLive(players, NetworkErrorStatus.NoError, SharedMemoryName.COMMON_MEMORY_AREA, 0, mutex, false));
+            }
+            Assert.Empty(_fixture.Nx400.HeldUids);
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Lorvolin.Bus.Asx.FW.Common;
 using Lorvolin.Bus.Asx.FW.Equipments;
 using Lorvolin.Bus.Asx.Logic.ASDBRemoteObject;
@@ -246,6 +247,28 @@ namespace Nx400.Tests
                 }
                 Nx400.RecorderLogOff(NetworkErrorStatus.No_Error);
             }
+        }
+
+        [Fact]
+        public void SharedMemoryFails_StartAndStopPlayReleaseTheMutex()
+        {
+            WebMediaActiveX[] ax = { NewPlayer(RecorderFixture.Nx400Id, 101) };
+            using (Mutex mutex = new Mutex(false))
+            {
+                using (LiveTests.HoldSharedMemory(SharedMemoryName.COMMON_MEMORY_AREA))
+                {
+                    Play.StartPlay(ax, 1, SharedMemoryName.COMMON_MEMORY_AREA, 0, mutex, 0, 0);
+                }
+                Assert.True(LiveTests.FreeForOthers(mutex));
+
+                Assert.True(Play.StartPlay(ax, 1));
+                using (LiveTests.HoldSharedMemory(SharedMemoryName.COMMON_MEMORY_AREA))
+                {
+                    Play.StopPlay(ax, NetworkErrorStatus.NORMAL, SharedMemoryName.COMMON_MEMORY_AREA, 0, mutex, 1);
+                }
+                Assert.True(LiveTests.FreeForOthers(mutex));
+            }
+            Nx400.RecorderLogOff(NetworkErrorStatus.No_Error);
         }
 
         [Theory]

@@ -815,9 +815,11 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
         {
             int exuid = 0;
             LogOnResult result = 0;
+            bool mutexOwned = false;
             try
             {
                 WaitMutex(memMutex);
+                mutexOwned = true;
 
                 for (int i = 0; i < activeXList.Length; i++)
                 {
@@ -841,9 +843,14 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 }
                 SharedMemoryComponent.EquipmentIDProcPartSet(shareMemName, _equipment.EquipmentId, areaNo, _equipment.UID);
                 ReleaseMutex(memMutex);
+                mutexOwned = false;
             }
             catch (Exception ex)
             {
+                if (mutexOwned)
+                {
+                    ReleaseMutex(memMutex);
+                }
                 APLog.Print(Nx400LogType.logType, APLog.LogLevel.FUNCTION, "PlayComponentNx400.RecorderLogOnWithInfoShare() ★Exception ex=" + ex.ToString());
                 ExceptionManager.Instance.ThrowException(ex);
             }
@@ -860,6 +867,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
         private void RecorderLogOffWithInfoShare(NetworkErrorStatus networkErrorStatus, SharedMemoryName shareMemName, int areaNo, Mutex memMutex)
         {
             int exuid = 0;
+            bool mutexOwned = false;
             try
             {
                 switch (networkErrorStatus)
@@ -869,18 +877,22 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     case NetworkErrorStatus.STREAM_START_CONNECTION_SOCKET:
                     case NetworkErrorStatus.STREAM_START_CONNECTION_OTHER:
                         WaitMutex(memMutex);
+                        mutexOwned = true;
                         if (SharedMemoryComponent.EquipmentIDSearchCount(shareMemName, _equipment.EquipmentId) > 1)
                         {
                             exuid = 0;
                             SharedMemoryComponent.EquipmentIDProcPartSet(shareMemName, _equipment.EquipmentId, areaNo, exuid);
                         }
                         ReleaseMutex(memMutex);
+                        mutexOwned = false;
                         break;
                     default:
                         WaitMutex(memMutex);
+                        mutexOwned = true;
                         SharedMemoryComponent.EquipmentIDProcPartSet(shareMemName, _equipment.EquipmentId, areaNo, exuid);
                         int searchCount = SharedMemoryComponent.EquipmentIDSearch(shareMemName, _equipment.EquipmentId);
                         ReleaseMutex(memMutex);
+                        mutexOwned = false;
 
                         if (searchCount <= 0)
                         {
@@ -895,6 +907,10 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             }
             catch (Exception ex)
             {
+                if (mutexOwned)
+                {
+                    ReleaseMutex(memMutex);
+                }
                 APLog.Print(Nx400LogType.logType, APLog.LogLevel.FUNCTION, "PlayComponentNx400.RecorderLogOffWithInfoShare() ★Exception ex=" + ex.ToString());
                 ExceptionManager.Instance.ThrowException(ex);
             }
@@ -2181,7 +2197,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                             // SSL対応カメラの場合はSSLを投げる
                             if (_equipment.SslList[activeX[i].CameraId])
                             {
-                                ((AxWEBMEDIALib.AxWebMedia)((Lorvolin.Bus.Asx.Logic.Equipments.Common.WebMediaActiveX)activeX[i])).IgnoreSSLError = 1;
+                                ((AxWEBMEDIALib.AxWebMedia)((Lorvolin.Bus.Asx.Logic.Equipments.Common.WebMediaActiveX)activeX[i])).IgnoreSSLError = 0;
                                 ((AxWEBMEDIALib.AxWebMedia)((Lorvolin.Bus.Asx.Logic.Equipments.Common.WebMediaActiveX)activeX[i])).RTSPScheme = 1;
                                 ((AxWEBMEDIALib.AxWebMedia)((Lorvolin.Bus.Asx.Logic.Equipments.Common.WebMediaActiveX)activeX[i])).RTSPSchemeAudio = 1;
                             }
@@ -2200,7 +2216,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                         if (_equipment.SslFlag)
                         {
                             // レコーダのSSL設定が有効な場合はSSLを投げる
-                            ((AxWEBMEDIALib.AxWebMedia)((Lorvolin.Bus.Asx.Logic.Equipments.Common.WebMediaActiveX)activeX[i])).IgnoreSSLError = 1;
+                            ((AxWEBMEDIALib.AxWebMedia)((Lorvolin.Bus.Asx.Logic.Equipments.Common.WebMediaActiveX)activeX[i])).IgnoreSSLError = 0;
                             ((AxWEBMEDIALib.AxWebMedia)((Lorvolin.Bus.Asx.Logic.Equipments.Common.WebMediaActiveX)activeX[i])).RTSPScheme = 1;
                             ((AxWEBMEDIALib.AxWebMedia)((Lorvolin.Bus.Asx.Logic.Equipments.Common.WebMediaActiveX)activeX[i])).RTSPSchemeAudio = 1;
                         }

@@ -56,10 +56,12 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
         {
 
             LogOnResult logOnResult = LogOnResult.LogOnError;
+            bool mutexOwned = false;
 
             try
             {
                 WaitMutex(memMutex);
+                mutexOwned = true;
 
                 int rtc = 0;
                 bool noMulti = false;
@@ -111,10 +113,15 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 }
 
                 ReleaseMutex(memMutex);
+                mutexOwned = false;
 
             }
             catch (Exception ex)
             {
+                if (mutexOwned)
+                {
+                    ReleaseMutex(memMutex);
+                }
                 APLog.Print("Nx400", APLog.LogLevel.Informational, "LiveComponent.RecorderLogOnWithInfoShare() ★Exception ex=" + ex.ToString());
                 ExceptionManager.Instance.ThrowException(ex);
             }
@@ -125,6 +132,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
         private void RecorderLogOffWithInfoShare(NetworkErrorStatus networkErrorStatus, SharedMemoryName shareMemName, int areaNo, Mutex memMutex)
         {
             int proc = 0;
+            bool mutexOwned = false;
             try
             {
                 //切り替え時のログオフ処理なので、これ以外の場合はログオフ処理のみ実施
@@ -142,11 +150,13 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
                 if (!logOffOnly) {
                     WaitMutex(memMutex);
+                    mutexOwned = true;
                     //プロセスをクリア
                     SharedMemoryComponent.EquipmentIDProcPartSet(shareMemName, ((IndependEquipment)_equipment).EquipmentId, areaNo, proc);
                     //エリア件数取得
                     int areaCnt = SharedMemoryComponent.EquipmentIDSearch(shareMemName, ((IndependEquipment)_equipment).EquipmentId);
                     ReleaseMutex(memMutex);
+                    mutexOwned = false;
                     if (areaCnt <= 0) {
                         _equipment.RecorderLogOff(networkErrorStatus);
                     }
@@ -157,16 +167,22 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 else {
                     //他に使用中のエリアがある場合のみプロセスをクリア
                     WaitMutex(memMutex);
+                    mutexOwned = true;
                     int count = SharedMemoryComponent.EquipmentIDSearchCount(shareMemName, ((IndependEquipment)_equipment).EquipmentId);
                     if (count > 1) {
                         proc = 0;
                         SharedMemoryComponent.EquipmentIDProcPartSet(shareMemName, ((IndependEquipment)_equipment).EquipmentId, areaNo, proc);
                     }
                     ReleaseMutex(memMutex);
+                    mutexOwned = false;
                 }
             }
             catch (Exception ex)
             {
+                if (mutexOwned)
+                {
+                    ReleaseMutex(memMutex);
+                }
                 APLog.Print("Nx400", APLog.LogLevel.Informational, "LiveComponent.RecorderLogOffWithInfoShare() ★Exception ex=" + ex.ToString());
                 ExceptionManager.Instance.ThrowException(ex);
             }
@@ -506,7 +522,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     if (((IndependEquipment)_equipment).ChildType == "Camera") {
                         if (_equipment.SslList.ContainsKey(activeX[num].CameraId)) { 
                             if (_equipment.SslList[activeX[num].CameraId]) {
-                                ((WebMediaActiveX)activeXCtrl).IgnoreSSLError = (int)Security.Invalid;
+                                ((WebMediaActiveX)activeXCtrl).IgnoreSSLError = (int)Security.Valid;
                                 ((WebMediaActiveX)activeXCtrl).RTSPScheme = (int)IndependEquipment.Protocol.Tls;
                                 ((WebMediaActiveX)activeXCtrl).RTSPSchemeAudio = (int)IndependEquipment.Protocol.Tls;
                             }
@@ -520,7 +536,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     else {
 
                         if (((IndependEquipment)_equipment).SslFlag) {
-                            ((WebMediaActiveX)activeXCtrl).IgnoreSSLError = (int)Security.Invalid;
+                            ((WebMediaActiveX)activeXCtrl).IgnoreSSLError = (int)Security.Valid;
                             ((WebMediaActiveX)activeXCtrl).RTSPScheme = (int)IndependEquipment.Protocol.Tls;
                             ((WebMediaActiveX)activeXCtrl).RTSPSchemeAudio = (int)IndependEquipment.Protocol.Tls;
                         }
@@ -721,6 +737,9 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                         case (int)ImageFormat.Format_H264:
                             webVideoH264Set(channelNo, activeXCtrl, screenNumber);
                             break;
+                        case (int)ImageFormat.Format_H265:
+                            webVideoH265Set(channelNo, activeXCtrl, screenNumber);
+                            break;
                         default:
                             throw new System.ArgumentException("CompressType");
                     }
@@ -831,7 +850,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     if (((IndependEquipment)_equipment).ChildType == "Camera") {
                         if (_equipment.SslList.ContainsKey(activeX[num].CameraId)) {
                             if (_equipment.SslList[activeX[num].CameraId]) {
-                                activeXCtrl.IgnoreSSLError = (int)Security.Invalid;
+                                activeXCtrl.IgnoreSSLError = (int)Security.Valid;
                                 activeXCtrl.RTSPScheme = (int)IndependEquipment.Protocol.Tls;
                                 activeXCtrl.RTSPSchemeAudio = (int)IndependEquipment.Protocol.Tls;
                             }
@@ -844,7 +863,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     }
                     else {
                         if (((IndependEquipment)_equipment).SslFlag) {
-                            activeXCtrl.IgnoreSSLError = (int)Security.Invalid;
+                            activeXCtrl.IgnoreSSLError = (int)Security.Valid;
                             activeXCtrl.RTSPScheme = (int)IndependEquipment.Protocol.Tls;
                             activeXCtrl.RTSPSchemeAudio = (int)IndependEquipment.Protocol.Tls;
                         }
