@@ -29,10 +29,10 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
         private int _fourPtzNo;
 
         /// <summary>パン・チルトCGI引数(チャンネル番号、x座標、y座標)</summary>
-        private static string[] _args;
+        private string[] _args;
 
         /// <summary>タイマーインスタンス</summary>
-        private static System.Timers.Timer _timer;
+        private System.Timers.Timer _timer;
         /// <summary>機器インスタンス</summary>
         private Nx400Component _equipment;
         /// <summary>コマンド名</summary>
@@ -552,6 +552,8 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     }
                 }
                 if (camera == null) return;
+
+                StopTimer();
 
                 // 2カメラ非対応
                 if ((camera.CatalogName != "NS202A")

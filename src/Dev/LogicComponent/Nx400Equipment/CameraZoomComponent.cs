@@ -14,7 +14,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
     public class CameraZoomComponent : Lorvolin.Bus.Asx.FW.Common.ICommand, ICameraZoom
     {
         private string[] _args;
-        private static Timer _timer;
+        private Timer _timer;
         private Nx400Component _equipment;
         private const string COMMAND_NAME = "CameraZoom"; //NON_LOCALIZABLE
         private int _interval = 1000;

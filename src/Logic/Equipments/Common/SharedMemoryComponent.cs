@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -207,7 +208,10 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Common
         {
             try
             {
-                return !Process.GetProcessById(processId).HasExited;
+                using (Process process = Process.GetProcessById(processId))
+                {
+                    return !process.HasExited;
+                }
             }
             catch (ArgumentException)
             {
@@ -216,6 +220,11 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Common
             catch (InvalidOperationException)
             {
                 return false;
+            }
+            catch (Win32Exception)
+            {
+                // 参照できない (他ユーザーの) プロセスは動いている
+                return true;
             }
         }
 
