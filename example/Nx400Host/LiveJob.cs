@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using Lorvolin.Bus.Asx.FW.Common;
 using Lorvolin.Bus.Asx.FW.Equipments;
 using Lorvolin.Bus.Asx.Logic.ASDBRemoteObject;
 using Lorvolin.Bus.Asx.Logic.DataModel.OperationDataModel;
@@ -20,23 +21,19 @@ namespace Nx400Host
         {
             int equipmentId = int.Parse(args[0]);
             Nx400Component equipment = (Nx400Component)EquipmentManager.Instance.GetEquipment(equipmentId);
-            ILive live = (ILive)EquipmentManager.Instance.QueryCommand(equipmentId, "Live", null).Command;
+            CommandInfo info = EquipmentManager.Instance.QueryCommand(equipmentId, "Live", null);
+            if (info.CommandStatus != CommandStatus.OK)
+            {
+                Console.WriteLine("QueryCommand Live: {0}", info.CommandStatus);
+                return 1;
+            }
+            ILive live = (ILive)info.Command;
 
             Form form = Program.CreateForm("live " + string.Join(" ", args));
             WebMediaActiveX[] players = Program.CreatePlayers(form, equipmentId, args.Skip(1).ToList());
 
             Console.WriteLine("equipment {0}: UID before \"{1}\"", equipmentId, equipment.Uid);
-            bool started;
-            try
-            {
-                started = live.StartLive(players, players.Length);
-            }
-            catch (ArgumentException ex)
-            {
-                // the plain StartLive has no H.265 case: it refuses such a camera
-                Console.WriteLine("StartLive: {0} {1}", ex.GetType().Name, ex.Message);
-                started = false;
-            }
+            bool started = live.StartLive(players, players.Length);
             Console.WriteLine("StartLive: {0}, UID \"{1}\"", started, equipment.Uid);
             if (!started)
             {

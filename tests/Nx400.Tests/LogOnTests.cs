@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using Lorvolin.Bus.Asx.FW.APLogLib;
 using Lorvolin.Bus.Asx.Logic.ASDBRemoteObject;
 using Lorvolin.Bus.Asx.FW.Equipments;
 using Lorvolin.Bus.Asx.Logic.Equipments.Common;
@@ -100,6 +103,30 @@ namespace Nx400.Tests
                 nx300.RecorderLogOff(NetworkErrorStatus.No_Error);
             }
             Assert.Empty(_fixture.Nx300.HeldUids);
+        }
+
+        [Fact]
+        public void LogFileNamedWithoutAFolderIsWrittenInTheWorkingFolder()
+        {
+            // APLog reads ASX_APLOG_FILE once: forget the file it has
+            FieldInfo cached = typeof(APLog).GetField("_logFile", BindingFlags.NonPublic | BindingFlags.Static);
+            object previous = cached.GetValue(null);
+            string file = "Nx400Tests-APLog-" + Guid.NewGuid().ToString("N") + ".log";
+            Environment.SetEnvironmentVariable("ASX_APLOG_FILE", file);
+            cached.SetValue(null, null);
+            try
+            {
+                Nx400Component nx400 = (Nx400Component)EquipmentManager.Instance.GetEquipment(RecorderFixture.Nx400Id);
+                Assert.Equal(LogOnResult.Success, nx400.RecorderLogOn(LogOnCondition.LogOn));
+                nx400.RecorderLogOff(NetworkErrorStatus.No_Error);
+                Assert.Contains("RecorderLogOnCgiSender.AcquireRecorderUId()", File.ReadAllText(file));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ASX_APLOG_FILE", null);
+                cached.SetValue(null, previous);
+                File.Delete(file);
+            }
         }
     }
 }

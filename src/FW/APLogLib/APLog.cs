@@ -97,7 +97,7 @@ namespace Lorvolin.Bus.Asx.FW.APLogLib
             {
                 try
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(LogFile));
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(LogFile)));
                     File.AppendAllText(LogFile, line + Environment.NewLine, Encoding.UTF8);
                 }
                 catch (IOException)
