@@ -7,6 +7,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 
 namespace Nx400Recorder
@@ -185,6 +187,9 @@ namespace Nx400Recorder
 
         /// <summary>HTTP status of the health-check CGI: 200 (HEALTH=OK) or an error status (HEALTH=NG)</summary>
         public int HealthCheckHttpStatus { get; set; }
+
+        /// <summary>CGI (e.g. "hdrinfo") that fails: the recorder closes its connections without an answer (null = none)</summary>
+        public string UnansweredCgi { get; set; }
 
         /// <summary>The last drag-and-zoom request ("" if none)</summary>
         public string LastDragZoom
@@ -434,6 +439,12 @@ namespace Nx400Recorder
             {
                 reply = Reply.Text(500, "RESULT=NG" + CrLf, "error: " + ex.Message);
             }
+            if (reply == null)
+            {
+                HangUp(context);
+                Print(request.HttpMethod + " " + request.RawUrl + " -> no answer");
+                return;
+            }
 
             HttpListenerResponse response = context.Response;
             try
@@ -456,6 +467,14 @@ namespace Nx400Recorder
                 + request.HttpMethod + " " + request.RawUrl + " -> " + reply.Status + (string.IsNullOrEmpty(reply.Note) ? "" : "  " + reply.Note));
         }
 
+        /// <summary>Closes a request's connection without an answer (under Mono, HttpListenerResponse.Abort() still sends one).</summary>
+        private static void HangUp(HttpListenerContext context)
+        {
+            BindingFlags internals = BindingFlags.NonPublic | BindingFlags.Instance;
+            object connection = typeof(HttpListenerContext).GetProperty("Connection", internals).GetValue(context);
+            ((Socket)connection.GetType().GetField("sock", internals).GetValue(connection)).Close();
+        }
+
         /// <summary>Writes one line to the output.</summary>
         private void Print(string line)
         {
@@ -474,7 +493,7 @@ namespace Nx400Recorder
 
         #region Dispatch
 
-        /// <summary>Answers a request on the recorder's HTTP port.</summary>
+        /// <summary>Answers a request on the recorder's HTTP port (null: no answer).</summary>
         private Reply MainRequest(HttpListenerRequest request)
         {
             string path = request.Url.AbsolutePath.ToLowerInvariant();
@@ -488,6 +507,10 @@ namespace Nx400Recorder
                 return Reply.Text(404, "Not Found" + CrLf, null);
             }
             string name = path.Substring("/cgi-bin/".Length, path.Length - "/cgi-bin/".Length - ".cgi".Length);
+            if (name == UnansweredCgi)
+            {
+                return null;
+            }
             switch (name)
             {
                 case "login":
