@@ -142,6 +142,43 @@ namespace Nx400.Tests
             Assert.Equal(CgiResult.AUTHENTICATION_ERR, Catalog("NX300").GetHdrInfo(con, "NX300", "NX300", Secure(NoRecorderId), "").Result);
         }
 
+        // the info CGI does not answer after the logon: the UID is released all the same
+        [Theory]
+        [InlineData("NX100", "hdrinfo")]
+        [InlineData("NX200", "hdrinfo")]
+        [InlineData("NX100", "terminalinfo")]
+        [InlineData("NX200", "terminalinfo")]
+        [InlineData("NX200", "getmicinfo")]
+        public void InfoCgiWithoutAnswerReleasesTheUid(string model, string cgi)
+        {
+            HttpConnection con = Connection(RecorderFixture.Nx300Id);
+            try
+            {
+                _fixture.Nx300.UnansweredCgi = cgi;
+                if (cgi == "hdrinfo")
+                {
+                    Catalog(model).GetHdrInfo(con, model, model, Secure(RecorderFixture.Nx300Id), "");
+                }
+                else if (cgi == "terminalinfo")
+                {
+                    Catalog(model).GetTerminalInfo(con);
+                }
+                else
+                {
+                    Catalog(model).GetNetworkMicInfo(con, Secure(RecorderFixture.Nx300Id));
+                }
+                Assert.Empty(_fixture.Nx300.HeldUids);
+            }
+            finally
+            {
+                _fixture.Nx300.UnansweredCgi = null;
+                foreach (int uid in _fixture.Nx300.HeldUids)
+                {
+                    RecorderLogOnCgiSender.ReleaseRecorderUId(con.HostName, con.Port, con.UseProxy, con.ProxyHostName, con.ProxyPort, con.SSL, uid.ToString());
+                }
+            }
+        }
+
         [Theory]
         [InlineData("on", 2, 200, CgiResult.SUCCESS, FailOverStatus.ActiveSlave, "192.168.0.12")]
         [InlineData("on", 0, 200, CgiResult.SUCCESS, FailOverStatus.StandbyMaster, "192.168.0.12")]

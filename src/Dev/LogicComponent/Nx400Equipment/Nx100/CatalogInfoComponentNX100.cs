@@ -47,8 +47,14 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     {
                         Ssl_connection = new HttpConnection(connection.HostName, connection.Port, connection.ProxyHostName, connection.ProxyPort, connection.UseProxy, connection.UserId, connection.Password, false, connection.Authentication);
                     }
-                    hdrInfoData = (HdrInfoData)CgiSender.Instance.CallCgi(Ssl_connection, "NX100HdrInfo_Cgi", aeUid, CgiSender.GetRandomValue); //NON_LOCALIZABLE
-                    RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, aeUid);
+                    try
+                    {
+                        hdrInfoData = (HdrInfoData)CgiSender.Instance.CallCgi(Ssl_connection, "NX100HdrInfo_Cgi", aeUid, CgiSender.GetRandomValue); //NON_LOCALIZABLE
+                    }
+                    finally
+                    {
+                        RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, aeUid);
+                    }
                 }
                 else
                 {
@@ -110,8 +116,14 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 string aeUid = string.Empty;
                 if (RecorderLogOnCgiSender.AcquireRecorderUId(connection.HostName, connection.Port, connection.UserId, connection.Password, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, ref aeUid) == LogOnResult.Success)
                 {
-                    terminalInfoData = (TerminalInfoData)CgiSender.Instance.CallCgi(connection, "NX400TerminalInfo_Cgi", aeUid, CgiSender.GetRandomValue); //NON_LOCALIZABLE
-                    RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, aeUid);
+                    try
+                    {
+                        terminalInfoData = (TerminalInfoData)CgiSender.Instance.CallCgi(connection, "NX400TerminalInfo_Cgi", aeUid, CgiSender.GetRandomValue); //NON_LOCALIZABLE
+                    }
+                    finally
+                    {
+                        RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, aeUid);
+                    }
                 }
                 else  // AE認証失敗
                 {

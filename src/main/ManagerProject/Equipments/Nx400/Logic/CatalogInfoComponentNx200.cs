@@ -51,15 +51,21 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                         con = new HttpConnection(connection.HostName, connection.Port, connection.ProxyHostName, connection.ProxyPort, connection.UseProxy,
                                                  connection.UserId, connection.Password, false, connection.Authentication);
                     }
-                    if (catalogName == "NX400")
+                    try
                     {
-                        rtnHdrInfoData = (HdrInfoData)CgiSender.Instance.CallCgi(con, "NX400HdrInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
+                        if (catalogName == "NX400")
+                        {
+                            rtnHdrInfoData = (HdrInfoData)CgiSender.Instance.CallCgi(con, "NX400HdrInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
+                        }
+                        else
+                        {
+                            rtnHdrInfoData = (HdrInfoData)CgiSender.Instance.CallCgi(con, "NX200HdrInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
+                        }
                     }
-                    else
+                    finally
                     {
-                        rtnHdrInfoData = (HdrInfoData)CgiSender.Instance.CallCgi(con, "NX200HdrInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
+                        RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, recorderUId);
                     }
-                    RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, recorderUId);
                 }
                 else
                 {
@@ -121,8 +127,14 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
                 if (LogOnResult.Success == logOnResult)
                 {
-                    rtnTerminalInfoData = (TerminalInfoData)CgiSender.Instance.CallCgi(connection, "NX400TerminalInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
-                    RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, recorderUId);
+                    try
+                    {
+                        rtnTerminalInfoData = (TerminalInfoData)CgiSender.Instance.CallCgi(connection, "NX400TerminalInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
+                    }
+                    finally
+                    {
+                        RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, recorderUId);
+                    }
                 }
                 else
                 {
@@ -188,8 +200,14 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                         con = new HttpConnection(connection.HostName, connection.Port, connection.ProxyHostName, connection.ProxyPort, connection.UseProxy,
                                                  connection.UserId, connection.Password, false, connection.Authentication);
                     }
-                    rtnNetworkMicInfoData = (NetworkMicInfoData)CgiSender.Instance.CallCgi(con, "Nx200_GetMicInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
-                    RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, recorderUId);
+                    try
+                    {
+                        rtnNetworkMicInfoData = (NetworkMicInfoData)CgiSender.Instance.CallCgi(con, "Nx200_GetMicInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
+                    }
+                    finally
+                    {
+                        RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, recorderUId);
+                    }
                 }
                 else
                 {
