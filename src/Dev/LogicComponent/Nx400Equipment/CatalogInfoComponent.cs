@@ -47,15 +47,21 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     {
                         Ssl_connection = new HttpConnection(connection.HostName, connection.Port, connection.ProxyHostName, connection.ProxyPort, connection.UseProxy, connection.UserId, connection.Password, false, connection.Authentication);
                     }
-                    if (catalogName == "NX400")
+                    try
                     {
-                        hdrInfoData = (HdrInfoData)CgiSender.Instance.CallCgi(Ssl_connection, "NX400HdrInfo_Cgi", aeUid, CgiSender.GetRandomValue); //NON_LOCALIZABLE
+                        if (catalogName == "NX400")
+                        {
+                            hdrInfoData = (HdrInfoData)CgiSender.Instance.CallCgi(Ssl_connection, "NX400HdrInfo_Cgi", aeUid, CgiSender.GetRandomValue); //NON_LOCALIZABLE
+                        }
+                        else // NX200_NX210
+                        {
+                            hdrInfoData = (HdrInfoData)CgiSender.Instance.CallCgi(Ssl_connection, "NX200HdrInfo_Cgi", aeUid, CgiSender.GetRandomValue); //NON_LOCALIZABLE
+                        }
                     }
-                    else // NX200_NX210
+                    finally
                     {
-                        hdrInfoData = (HdrInfoData)CgiSender.Instance.CallCgi(Ssl_connection, "NX200HdrInfo_Cgi", aeUid, CgiSender.GetRandomValue); //NON_LOCALIZABLE
+                        RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, aeUid);
                     }
-                    RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, aeUid);
                 }
                 else  // AE認証失敗
                 {
@@ -117,8 +123,14 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 string aeUid = string.Empty;
                 if (RecorderLogOnCgiSender.AcquireRecorderUId(connection.HostName, connection.Port, connection.UserId, connection.Password, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, ref aeUid) == LogOnResult.Success)
                 {
-                    terminalInfoData = (TerminalInfoData)CgiSender.Instance.CallCgi(connection, "NX400TerminalInfo_Cgi", aeUid, CgiSender.GetRandomValue); //NON_LOCALIZABLE
-                    RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, aeUid);
+                    try
+                    {
+                        terminalInfoData = (TerminalInfoData)CgiSender.Instance.CallCgi(connection, "NX400TerminalInfo_Cgi", aeUid, CgiSender.GetRandomValue); //NON_LOCALIZABLE
+                    }
+                    finally
+                    {
+                        RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, aeUid);
+                    }
                 }
                 else  // AE認証失敗
                 {
@@ -189,8 +201,14 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                         Ssl_connection = new HttpConnection(connection.HostName, connection.Port, connection.ProxyHostName, connection.ProxyPort, connection.UseProxy, connection.UserId, connection.Password, false, connection.Authentication);
                     }
 
-                    networkMicInfoData = (NetworkMicInfoData)CgiSender.Instance.CallCgi(Ssl_connection, "Nx400_GetMicInfo_Cgi", aeUid, CgiSender.GetRandomValue); //NON_LOCALIZABLE
-                    RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, aeUid);
+                    try
+                    {
+                        networkMicInfoData = (NetworkMicInfoData)CgiSender.Instance.CallCgi(Ssl_connection, "Nx400_GetMicInfo_Cgi", aeUid, CgiSender.GetRandomValue); //NON_LOCALIZABLE
+                    }
+                    finally
+                    {
+                        RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, aeUid);
+                    }
                 }
                 else  // AE認証失敗
                 {

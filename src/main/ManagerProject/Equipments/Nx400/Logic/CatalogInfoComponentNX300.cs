@@ -53,8 +53,14 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                         con = new HttpConnection(connection.HostName, connection.Port, connection.ProxyHostName, connection.ProxyPort, connection.UseProxy,
                                                  connection.UserId, connection.Password, false, connection.Authentication);
                     }
-                    rtnHdrInfoData = (HdrInfoData)CgiSender.Instance.CallCgi(con, "NX300HdrInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
-                    RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, recorderUId);
+                    try
+                    {
+                        rtnHdrInfoData = (HdrInfoData)CgiSender.Instance.CallCgi(con, "NX300HdrInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
+                    }
+                    finally
+                    {
+                        RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, recorderUId);
+                    }
                 }
                 else
                 {
@@ -116,8 +122,14 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
                 if (LogOnResult.Success == logOnResult)
                 {
-                    rtnTerminalInfoData = (TerminalInfoData)CgiSender.Instance.CallCgi(connection, "NX400TerminalInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
-                    RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, recorderUId);
+                    try
+                    {
+                        rtnTerminalInfoData = (TerminalInfoData)CgiSender.Instance.CallCgi(connection, "NX400TerminalInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
+                    }
+                    finally
+                    {
+                        RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, recorderUId);
+                    }
                 }
                 else
                 {
@@ -183,8 +195,14 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                         con = new HttpConnection(connection.HostName, connection.Port, connection.ProxyHostName, connection.ProxyPort, connection.UseProxy,
                                                  connection.UserId, connection.Password, false, connection.Authentication);
                     }
-                    rtnNetworkMicInfoData = (NetworkMicInfoData)CgiSender.Instance.CallCgi(con, "Nx300_GetMicInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
-                    RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, recorderUId);
+                    try
+                    {
+                        rtnNetworkMicInfoData = (NetworkMicInfoData)CgiSender.Instance.CallCgi(con, "Nx300_GetMicInfo_Cgi", recorderUId, CgiSender.GetRandomValue);
+                    }
+                    finally
+                    {
+                        RecorderLogOnCgiSender.ReleaseRecorderUId(connection.HostName, connection.Port, connection.UseProxy, connection.ProxyHostName, connection.ProxyPort, connection.SSL, recorderUId);
+                    }
                 }
                 else
                 {
