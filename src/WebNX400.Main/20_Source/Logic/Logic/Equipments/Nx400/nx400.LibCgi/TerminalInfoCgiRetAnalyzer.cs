@@ -31,7 +31,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 // un3でカメラ接続端末情報取得.cgi?uid=AABB&un2=con_dev_tbl_e&un3=cam_reg_u_tbl
                 // で、この2つのcgiをエミュレーションすると値固定で登録端末ユーザーIDが空になるので問題なし
                 int camTblColonIndex = cgi.IndexOf("CAM_TBL");
-                if (camTblColonIndex > 0)
+                if (camTblColonIndex >= 0)
                 {
                     int conDevTblESpace = cgi.IndexOf("(", camTblColonIndex);
                     int closingParenthesisIndex = cgi.IndexOf(");", conDevTblESpace);
