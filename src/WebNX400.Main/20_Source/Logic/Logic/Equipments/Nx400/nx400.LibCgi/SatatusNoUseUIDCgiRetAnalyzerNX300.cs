@@ -97,7 +97,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 }
                 else
                 {
-                    info = 0;
+                    int.TryParse(work, out info);
                     return true;
                 }
             }
