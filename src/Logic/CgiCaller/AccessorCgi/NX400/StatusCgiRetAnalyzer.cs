@@ -151,7 +151,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 info = int.Parse(cgi.Substring(0, EndPoint));
                 return true;
             }
-            info = 0;
+            int.TryParse(cgi, out info);
             return true;
         }
     }
