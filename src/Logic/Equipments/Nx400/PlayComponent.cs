@@ -974,7 +974,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     APLog.Print(Nx400LogType.logType, APLog.LogLevel.FUNCTION, "Canceled.");
                     return;
                 }
-                playInfo.IsHddSleepReponse = true;
+                playInfo.IsHddSleepResponse = true;
                 await InitializeDecideOperation(activeX, playInfo, shareMemName, areaNo, memMutex, screenNumber, st2);
             }
             finally
@@ -1253,7 +1253,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                         APLog.Print(Nx400LogType.logType, APLog.LogLevel.FUNCTION, "PlayComponentNx400.DecideOperation() Canceled.");
                         return;
                     }
-                    playInfo.IsHddSleepReponse = true;
+                    playInfo.IsHddSleepResponse = true;
                     await DecideOperation(activeX, playInfo, NetworkErrorStatus.NONE, shareMemName, areaNo, memMutex, screenNumber, st2);
                 }
                 finally
@@ -1561,12 +1561,12 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     try
                     {
                         bool isSuccess = false;
-                        string hddSleepReponse = string.Empty;
+                        string hddSleepResponse = string.Empty;
 
-                        if (playInfo.IsHddSleepReponse)
+                        if (playInfo.IsHddSleepResponse)
                         {
                             // HDD Sleep待機モードを指定
-                            hddSleepReponse = HDD_SLEEP_RESPONSE_MODE;
+                            hddSleepResponse = HDD_SLEEP_RESPONSE_MODE;
                         }
 
                         //メソッド実行中に画面が閉じた場合、HDD Sleepでないのにリトライしてしまうのを防止
@@ -1618,7 +1618,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                                                                 playInfo.Cmd,
                                                                 _streamParam,
                                                                 playInfo.FrameDate,
-                                                                CgiSender.GetRandomValue + hddSleepReponse
+                                                                CgiSender.GetRandomValue + hddSleepResponse
                                                             });
                                 }
                                 else if (playInfo.Cmd == PLAY_CMD_DIRECT_FF || playInfo.Cmd == PLAY_CMD_DIRECT_REW)
@@ -1641,7 +1641,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                                                                 Convert.ToString(playInfo.DirectStep),
                                                                 playInfo.FrameDate,
                                                                 playInfo.SmoothMode,
-                                                                CgiSender.GetRandomValue + hddSleepReponse
+                                                                CgiSender.GetRandomValue + hddSleepResponse
                                                             });
                                 }
                                 else if (playInfo.Cmd == PLAY_CMD_FF ||
@@ -1660,7 +1660,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                                                                 _streamParam,
                                                                 playInfo.FrameDate,
                                                                 playInfo.SmoothMode,
-                                                                CgiSender.GetRandomValue + hddSleepReponse
+                                                                CgiSender.GetRandomValue + hddSleepResponse
                                                             });
                                 }
                                 else
@@ -1683,7 +1683,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                                                                 _streamParam,
                                                                 playInfo.FrameDate,
                                                                 Convert.ToString((int)playInfo.SdData),
-                                                                CgiSender.GetRandomValue + hddSleepReponse
+                                                                CgiSender.GetRandomValue + hddSleepResponse
                                                             });
                                 }
 
@@ -1775,7 +1775,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 }
             };
 
-            if (playInfo.IsHddSleepReponse)
+            if (playInfo.IsHddSleepResponse)
             {
                 APLog.Print(Nx400LogType.logType, APLog.LogLevel.FUNCTION, "SendPlayCgi() Async");
                 await Task.Run(act); //Taskとして実行させている
@@ -3179,7 +3179,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             }
 
             /// <summary>HDD SLEEPの待機を行うかどうか</summary>
-            public bool IsHddSleepReponse { get; set; }
+            public bool IsHddSleepResponse { get; set; }
 
             #endregion
             #region パブリックメソッド
