@@ -1827,7 +1827,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     {
                         if (activeX[0].Status != VideoActiveXStatus.PLAY)
                         {
-                            AxPlayPropertySet(activeX, playInfo.AxViewWidth, playInfo.AxViewHeigh, playInfo.AxMpeg4DecMode, screenNumber);
+                            AxPlayPropertySet(activeX, playInfo.AxViewWidth, playInfo.AxViewHeight, playInfo.AxMpeg4DecMode, screenNumber);
                         }
                         else
                         {
@@ -2959,10 +2959,10 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             private int _directStep;
 
             /// <summary>ActiveXの幅</summary>
-            private int _axViewWidh;
+            private int _axViewWidth;
 
             /// <summary>ActiveXの高さ</summary>
-            private int _axViewHeigh;
+            private int _axViewHeight;
 
             /// <summary>MPEG4のデコードモード</summary>
             private int _axMpeg4DecMode;
@@ -3151,13 +3151,13 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             /// <summary>ActiveXの幅</summary>
             public int AxViewWidth
             {
-                get { return this._axViewWidh; }
+                get { return this._axViewWidth; }
             }
 
             /// <summary>ActiveXの高さ</summary>
-            public int AxViewHeigh
+            public int AxViewHeight
             {
-                get { return this._axViewHeigh; }
+                get { return this._axViewHeight; }
             }
 
             /// <summary>MPEG4のデコードモード</summary>
@@ -3240,8 +3240,8 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 this._indicator = true;
                 this._directStep = (int)DirectPlayStep.NEXT_SKIP;
 
-                this._axViewWidh = GetAxMPEG4ViewWidth(screenNumber);
-                this._axViewHeigh = GetAxMPEG4ViewHeight(screenNumber);
+                this._axViewWidth = GetAxMPEG4ViewWidth(screenNumber);
+                this._axViewHeight = GetAxMPEG4ViewHeight(screenNumber);
                 this._axMpeg4DecMode = FrameRateCalculation.GetMpeg4DecModeForRecorder(screenNumber, monitor, layoutType, quoridorType);
             }
 
@@ -3264,8 +3264,8 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 this._indicator = true;
                 this._directStep = (int)DirectPlayStep.NEXT_SKIP;
 
-                this._axViewWidh = GetAxMPEG4ViewWidth(screenNumber);
-                this._axViewHeigh = GetAxMPEG4ViewHeight(screenNumber);
+                this._axViewWidth = GetAxMPEG4ViewWidth(screenNumber);
+                this._axViewHeight = GetAxMPEG4ViewHeight(screenNumber);
                 this._axMpeg4DecMode = FrameRateCalculation.GetMpeg4DecModeForRecorder(screenNumber, monitor, layoutType, quoridorType);
             }
             #endregion
@@ -3295,14 +3295,14 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             /// <returns>ActiveXの最大表示レート</returns>
             private static int GetAxMaxViewRate(int frameRate)
             {
-                int axSreenAndCgiRate = frameRate / 10;
-                if (axSreenAndCgiRate >= 310)
+                int axScreenAndCgiRate = frameRate / 10;
+                if (axScreenAndCgiRate >= 310)
                 {
                     return 0;
                 }
                 else
                 {
-                    return axSreenAndCgiRate;
+                    return axScreenAndCgiRate;
                 }
             }
 
