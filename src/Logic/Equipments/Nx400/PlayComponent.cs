@@ -2122,18 +2122,18 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 //NetworkMicの設定
                 if (this._equipment.AudioSetting && ((Lorvolin.Bus.Asx.Logic.Equipments.Common.WebMediaActiveX)webMedia).AudioPossibleScreen)
                 {
-                    if (this._equipment.MicInfo[(int)activeX[ch].CameraId].CheckNetworkMicLinkageCamera() &&
-                        this._equipment.ImageFormat[(int)activeX[ch].CameraId] != (int)LiveImageFormat.MPEG4_200_KBPS &&
+                    if (this._equipment.MicInfo[activeX[ch].CameraId].CheckNetworkMicLinkageCamera() &&
+                        this._equipment.ImageFormat[activeX[ch].CameraId] != (int)LiveImageFormat.MPEG4_200_KBPS &&
                         !activeX[ch].UsedNetworkMic)
                     {
                         activeX[ch].UsedNetworkMic = true;
-                        this._equipment.MicInfo[(int)activeX[ch].CameraId].SetNetworkMicCommon(webMedia);
+                        this._equipment.MicInfo[activeX[ch].CameraId].SetNetworkMicCommon(webMedia);
 
                         //EquipmentID_Ch_CameraIDの音声抽出関連情報クリア(INIファイルが残っていた時のための対応)
                         ExtractionAudioManager.Instance.ClearExtractionAudio(activeX[ch]);
 
                         //音声抽出関連情報に設定する
-                        ExtractionAudioManager.Instance.SetPrevNoiseReduction(activeX[ch], (int)activeX[ch].CameraId);
+                        ExtractionAudioManager.Instance.SetPrevNoiseReduction(activeX[ch], activeX[ch].CameraId);
                     }
                 }
                 ((Lorvolin.Bus.Asx.Logic.Equipments.Common.WebMediaActiveX)webMedia).ClearFishEyeDecodeMaxRate();
