@@ -823,8 +823,8 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
                 for (int i = 0; i < activeXList.Length; i++)
                 {
-                    APLog.Print(Nx400LogType.logType, APLog.LogLevel.FUNCTION, "LiveComponent.StartLive() Ch=" + activeXList[i].ChannelNo + ", LiveImageSorce=" + ((_equipment.DisplayImage[activeXList[i].CameraId] == 2) ? "Camera" : "Recorder"));
-                    exuid = SharedMemoryComponent.EquipmentIDSearchNew(shareMemName, _equipment.EquipmentId, (_equipment.DisplayImage[activeXList[i].CameraId] == 2) ? true : false);
+                    APLog.Print(Nx400LogType.logType, APLog.LogLevel.FUNCTION, "LiveComponent.StartLive() Ch=" + activeXList[i].ChannelNo + ", LiveImageSorce=" + ((_equipment.DisplayImage[activeXList[i].CameraId] == Nx400Component.CameraOrMicDelivery) ? "Camera" : "Recorder"));
+                    exuid = SharedMemoryComponent.EquipmentIDSearchNew(shareMemName, _equipment.EquipmentId, (_equipment.DisplayImage[activeXList[i].CameraId] == Nx400Component.CameraOrMicDelivery) ? true : false);
                     if (0 < exuid)
                     {
                         break;
@@ -1311,7 +1311,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     {
                         if (playInfo.Cmd == PLAY_CMD_JUMP || playInfo.Cmd == PLAY_CMD_BJUMP)
                         {
-                            if (((AxWEBMEDIALib.AxWebMedia)activeX[0].AxHost).ShowMode == 2)
+                            if (((AxWEBMEDIALib.AxWebMedia)activeX[0].AxHost).ShowMode == (int)AxShowModeValue.BACK)
                             {
                                 playInfo.Cmd = PLAY_CMD_BPLAY;
                                 await SendPlayCgi(playInfo, st2, activeX[0].SmoothFastPlayModeReg, screenNumber);
@@ -1386,7 +1386,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     {
                         if (playInfo.Cmd == PLAY_CMD_JUMP || playInfo.Cmd == PLAY_CMD_BJUMP)
                         {
-                            if (((AxWEBMEDIALib.AxWebMedia)activeX[0].AxHost).ShowMode == 2)
+                            if (((AxWEBMEDIALib.AxWebMedia)activeX[0].AxHost).ShowMode == (int)AxShowModeValue.BACK)
                             {
                                 playInfo.Cmd = PLAY_CMD_BPLAY;
                                 await SendPlayCgi(playInfo, st2, activeX[0].SmoothFastPlayModeReg, screenNumber);
@@ -2303,8 +2303,8 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                             {
                                 if ((activeX[ch].Monitor == 0 || ConstantManager.Instance.GetAsInt("LiveMonitorPTZEnable") != 0) &&
                                     !activeX[ch].Sequence &&
-                                    ((int)ConstantManager.Lineup == 300 ||
-                                     ((int)ConstantManager.Lineup == 290 && ConstantManager.Instance.GetAsInt("ASM20PTZEnable") != 0)) &&
+                                    (ConstantManager.Lineup == ConstantManager.ProductLineType.NX300 ||
+                                     (ConstantManager.Lineup == ConstantManager.ProductLineType.NX290 && ConstantManager.Instance.GetAsInt("ASM20PTZEnable") != 0)) &&
                                     activeX[ch].FishEyeReceiveMode < 0)   //FishEye的一覧かは関係なし
                                 {
                                     APLog.Print("Nd400", APLog.LogLevel.FUNCTION, "LiveComponent.StartLive() カメラ操作可能");
@@ -2312,7 +2312,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                                     activeX[ch].DragZoomEnable = true;
                                     ((AxWEBMEDIALib.AxWebMedia)((Lorvolin.Bus.Asx.Logic.Equipments.Common.WebMediaActiveX)activeX[ch]).AxHost).VmdEnable = 1;
 
-                                    if ((int)ConstantManager.Lineup == 290)
+                                    if (ConstantManager.Lineup == ConstantManager.ProductLineType.NX290)
                                     {
                                         //VMD検知エリア数をASM200は2に設定
                                         ((AxWEBMEDIALib.AxWebMedia)((Lorvolin.Bus.Asx.Logic.Equipments.Common.WebMediaActiveX)activeX[ch]).AxHost).VMDAreaMax = (int)Lorvolin.Bus.Asx.FW.Common.ApiConst.VmdArMax.TWO_VMD_AREA;
