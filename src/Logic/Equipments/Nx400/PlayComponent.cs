@@ -697,8 +697,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 throw new ArgumentNullException("activeX");
             }
 
-            DateTime dt = asDateTime.Gmt;
-            PlayInfo playInfo = new PlayInfo(PLAY_CMD_GOTODATE, dt, sdSearch,
+            PlayInfo playInfo = new PlayInfo(PLAY_CMD_GOTODATE, asDateTime.Gmt, sdSearch,
                 FrameRateCalculation.GetPlayRate(screenNumber, _equipment.AllFrameRate),
                 screenNumber,
                 activeX[0].Monitor,
@@ -734,8 +733,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 throw new ArgumentNullException("activeX");
             }
 
-            DateTime dt = asDateTime.Gmt;
-            PlayInfo playInfo = new PlayInfo(PLAY_CMD_GOTODATE, dt, sdSearch, 
+            PlayInfo playInfo = new PlayInfo(PLAY_CMD_GOTODATE, asDateTime.Gmt, sdSearch, 
                 FrameRateCalculation.GetPlayRate(screenNumber, _equipment.AllFrameRate),
                 screenNumber,
                 activeX[0].Monitor,
