@@ -805,7 +805,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             {
                 if (model.ChannelId == chNo)
                 {
-                    if (model.GetTarget == 2)
+                    if (model.GetTarget == Nx400Component.CameraOrMicDelivery)
                     {
                         CommandInfo res = EquipmentManager.Instance.QueryCommand(model.CameraId, COMMAND_NAME, null);
                         command = res.Command;

@@ -176,7 +176,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
             foreach (CameraModel model in _cameraModels)
             {
-                if (model.ChannelId == chNo && model.GetTarget == 2)
+                if (model.ChannelId == chNo && model.GetTarget == Nx400Component.CameraOrMicDelivery)
                 {
                     FW.Common.CommandInfo commandInfo =
                         EquipmentManager.Instance.QueryCommand(model.CameraId, COMMAND_NAME, null);
