@@ -587,7 +587,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
                     //レイアウトモードによって表示画像を切り替えたときに動的にパン・チルトのボタンを使えなくする。
                     //SST_EQPTID_NO_ERROR 以外のエラー時はパン・チルトなどのボタン操作不可
-                    if (screenNumber == 1 //1画面のみ
+                    if (screenNumber == (int)DecodeSizeCalculation.PanelCount.OneScreen //1画面のみ
                         && PermissionController.Instance.QueryCommandCategory(CATEGORY_TYPE_CONTROL) == true //カメラ操作権があり
                         && activeX[0].DotByDotMode != (int)DecodeSizeCalculation.DotByDot.On)
                     {
@@ -907,7 +907,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
                     //レイアウトモードによって表示画像を切り替えたときに動的にパン・チルトのボタンを使えなくする。
                     //SST_EQPTID_NO_ERROR 以外のエラー時はパン・チルトなどのボタン操作不可
-                    if (screenNumber == 1 //1画面のみ
+                    if (screenNumber == (int)DecodeSizeCalculation.PanelCount.OneScreen //1画面のみ
                         && PermissionController.Instance.QueryCommandCategory(CATEGORY_TYPE_CONTROL) == true)
                     {
                         bool controllable = false;
