@@ -325,7 +325,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     //デコードモード
                     if (!activeX[0].PcMorEnable)
                     {
-                        activeXCtrl.MPEG4DecMode = FrameRateCalculation.GetMpeg4DecModeForRecorder((int)screenNumber, activeX[0].Monitor, activeX[num].LayoutType, activeX[num].QuoridorType);
+                        activeXCtrl.MPEG4DecMode = FrameRateCalculation.GetMpeg4DecModeForRecorder(screenNumber, activeX[0].Monitor, activeX[num].LayoutType, activeX[num].QuoridorType);
                     }
                     else
                     {
@@ -751,7 +751,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     //デコードモード
                     if (!activeX[0].PcMorEnable)
                     {
-                        activeXCtrl.MPEG4DecMode = FrameRateCalculation.GetMpeg4DecModeForRecorder((int)screenNumber, activeX[0].Monitor, activeX[num].LayoutType, activeX[num].QuoridorType);
+                        activeXCtrl.MPEG4DecMode = FrameRateCalculation.GetMpeg4DecModeForRecorder(screenNumber, activeX[0].Monitor, activeX[num].LayoutType, activeX[num].QuoridorType);
                     }
                     else
                     {
