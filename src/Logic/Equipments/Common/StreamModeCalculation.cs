@@ -17,7 +17,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Common
         /// <param name="resolution">解像度 (横幅)</param>
         /// <param name="quality">画質</param>
         /// <param name="frameRate">フレームレート</param>
-        public static void GetSreamMode(int screenNumber, ref int bitRate, ref int resolution, ref string quality, ref int frameRate)
+        public static void GetStreamMode(int screenNumber, ref int bitRate, ref int resolution, ref string quality, ref int frameRate)
         {
             APLog.Print("Common", APLog.LogLevel.Debug, "StreamModeCalculation.GetSreamMode() screenNumber=" + screenNumber);
             if (screenNumber <= (int)DecodeSizeCalculation.PanelCount.OneScreen)

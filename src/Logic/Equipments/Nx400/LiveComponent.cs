@@ -1169,7 +1169,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             int resolution = 1280;
             string quality = "fine";
             int frameRate = 30;
-            StreamModeCalculation.GetSreamMode(screenNumber, ref bitRate, ref resolution, ref quality, ref frameRate);
+            StreamModeCalculation.GetStreamMode(screenNumber, ref bitRate, ref resolution, ref quality, ref frameRate);
 
             HsSecurity Escape_char = new HsSecurity();
             if (!((IndependEquipment)_equipment).InternetModeSetting) {
@@ -1312,7 +1312,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             int resolution = 1280;
             string quality = "fine";
             int frameRate = 30;
-            StreamModeCalculation.GetSreamMode(screenNumber, ref bitRate, ref resolution, ref quality, ref frameRate);
+            StreamModeCalculation.GetStreamMode(screenNumber, ref bitRate, ref resolution, ref quality, ref frameRate);
 
             HsSecurity Escape_char = new HsSecurity();
             if (!((IndependEquipment)_equipment).InternetModeSetting) {
