@@ -325,7 +325,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     //デコードモード
                     if (!activeX[0].PcMorEnable)
                     {
-                        activeXCtrl.MPEG4DecMode = FrameRateCalculation.GetMpeg4DecModeForRecorder((int)screenNumber, activeX[0].Monitor, activeX[num].LayoutType, activeX[num].QuoridorType);
+                        activeXCtrl.MPEG4DecMode = FrameRateCalculation.GetMpeg4DecModeForRecorder(screenNumber, activeX[0].Monitor, activeX[num].LayoutType, activeX[num].QuoridorType);
                     }
                     else
                     {
@@ -587,7 +587,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
                     //レイアウトモードによって表示画像を切り替えたときに動的にパン・チルトのボタンを使えなくする。
                     //SST_EQPTID_NO_ERROR 以外のエラー時はパン・チルトなどのボタン操作不可
-                    if (screenNumber == 1 //1画面のみ
+                    if (screenNumber == (int)DecodeSizeCalculation.PanelCount.OneScreen //1画面のみ
                         && PermissionController.Instance.QueryCommandCategory(CATEGORY_TYPE_CONTROL) == true //カメラ操作権があり
                         && activeX[0].DotByDotMode != (int)DecodeSizeCalculation.DotByDot.On)
                     {
@@ -751,7 +751,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     //デコードモード
                     if (!activeX[0].PcMorEnable)
                     {
-                        activeXCtrl.MPEG4DecMode = FrameRateCalculation.GetMpeg4DecModeForRecorder((int)screenNumber, activeX[0].Monitor, activeX[num].LayoutType, activeX[num].QuoridorType);
+                        activeXCtrl.MPEG4DecMode = FrameRateCalculation.GetMpeg4DecModeForRecorder(screenNumber, activeX[0].Monitor, activeX[num].LayoutType, activeX[num].QuoridorType);
                     }
                     else
                     {
@@ -907,7 +907,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
                     //レイアウトモードによって表示画像を切り替えたときに動的にパン・チルトのボタンを使えなくする。
                     //SST_EQPTID_NO_ERROR 以外のエラー時はパン・チルトなどのボタン操作不可
-                    if (screenNumber == 1 //1画面のみ
+                    if (screenNumber == (int)DecodeSizeCalculation.PanelCount.OneScreen //1画面のみ
                         && PermissionController.Instance.QueryCommandCategory(CATEGORY_TYPE_CONTROL) == true)
                     {
                         bool controllable = false;
@@ -1169,7 +1169,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             int resolution = 1280;
             string quality = "fine";
             int frameRate = 30;
-            StreamModeCalculation.GetSreamMode(screenNumber, ref bitRate, ref resolution, ref quality, ref frameRate);
+            StreamModeCalculation.GetStreamMode(screenNumber, ref bitRate, ref resolution, ref quality, ref frameRate);
 
             HsSecurity Escape_char = new HsSecurity();
             if (!((IndependEquipment)_equipment).InternetModeSetting) {
@@ -1312,7 +1312,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             int resolution = 1280;
             string quality = "fine";
             int frameRate = 30;
-            StreamModeCalculation.GetSreamMode(screenNumber, ref bitRate, ref resolution, ref quality, ref frameRate);
+            StreamModeCalculation.GetStreamMode(screenNumber, ref bitRate, ref resolution, ref quality, ref frameRate);
 
             HsSecurity Escape_char = new HsSecurity();
             if (!((IndependEquipment)_equipment).InternetModeSetting) {
