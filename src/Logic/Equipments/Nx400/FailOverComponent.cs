@@ -97,7 +97,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 				// 取得したFailOver情報を設定
 				_equipment.FailOverStatus = data.Item.FailOverStatus;
 				_equipment.FailOverNvrIndex = data.Item.NVRIndex;
-				for (int i = 0; i < 5; i++)
+				for (int i = 0; i < Nx400Component.FAILOVER_NVR_COUNT; i++)
 				{
 					if(data.Item.NvrList.ContainsKey(i + 1))
 					{

@@ -22,7 +22,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             object fromurl = null;
             object postdata = null;
             object headers = null;
-            if ((cameraID != 0) && (this._equipment.DisplayImage[cameraID] == 2))
+            if ((cameraID != 0) && (this._equipment.DisplayImage[cameraID] == Nx400Component.CameraOrMicDelivery))
             {
                 CommandInfo info = EquipmentManager.Instance.QueryCommand(cameraID, COMMAND_TYPE_OPERATINGWINDOW, null);
                 if (info.CommandStatus == CommandStatus.OK)
