@@ -60,8 +60,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 			try
 			{
 				// 接続設定情報
-				int port = _equipment.HttpPort;
-				HttpConnection con = new HttpConnection(_equipment.HostName, port,
+				HttpConnection con = new HttpConnection(_equipment.HostName, _equipment.HttpPort,
 					_equipment.ProxyName, _equipment.ProxyPort, _equipment.ProxySetting,
 					_equipment.UserName, _equipment.Password, _equipment.SslFlag, _equipment.Authentication);
 

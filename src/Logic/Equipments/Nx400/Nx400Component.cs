@@ -594,8 +594,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     cls.ClearImage();
                     break;
                 case ERR_VIDEO_LOSS://カメラ未接続(ClearImage,表示更新)
-                    bool network = CheckFirstVideoLossError(cls.CameraId);
-                    FireNetworkErrorEvent(NetworkErrorStatus.No_Cameraimage, LogOnResult.ActiveXVideoLossError, cls.CameraId, network);
+                    FireNetworkErrorEvent(NetworkErrorStatus.No_Cameraimage, LogOnResult.ActiveXVideoLossError, cls.CameraId, CheckFirstVideoLossError(cls.CameraId));
                     break;
                 // 音声フォーマット相違エラー
                 case ERR_VOICE_FORMAT_CHANGE_G726:
