@@ -1336,7 +1336,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
         public void SetFishEyeCrop(WebMediaActiveX activeX, bool getCropPos, bool vmdAreaMaxIni)
         {
             APLog.Print("Nx400", APLog.LogLevel.Information, "Nx400Component.SetFishEyeCrop() getCropPos=" + getCropPos + ", vmdAreaMaxIni=" + vmdAreaMaxIni);
-            bool FdrageEnable = false;
+            bool cropPosSet = false;
 
             //異常動き検出領域最大化
             if (vmdAreaMaxIni == true)
@@ -1349,24 +1349,24 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 ((AxWEBMEDIALib.AxWebMedia)activeX).FisyEyeCropMoveMode = 0;
                 for (int cropNumber = 1; cropNumber <= 4; cropNumber++)
                 {
-                    FdrageEnable = SetFishEyeCropForRegistry(activeX, cropNumber, getCropPos);	// レジストリ上の設定値に従って座標設定
-                    if (!FdrageEnable)
+                    cropPosSet = SetFishEyeCropForRegistry(activeX, cropNumber, getCropPos);	// レジストリ上の設定値に従って座標設定
+                    if (!cropPosSet)
                     {
-                        FdrageEnable = SetFishEyeCropForPitching(activeX, cropNumber);			// ピッチング値に従って座標設定
+                        cropPosSet = SetFishEyeCropForPitching(activeX, cropNumber);			// ピッチング値に従って座標設定
                     }
-                    if (!FdrageEnable)
+                    if (!cropPosSet)
                     {
-                        FdrageEnable = SetFishEyeCropForDefault(activeX, cropNumber);			// デフォルト座標設定
+                        cropPosSet = SetFishEyeCropForDefault(activeX, cropNumber);			// デフォルト座標設定
                     }
                 }
 
                 //歪補正前映像サイズチェック
-                if (!FdrageEnable || ((activeX.FishEyeImageDecodeWidth > 0 && activeX.FishEyeImageDecodeWidth <= 640) || (activeX.VMREnable == 2)))
+                if (!cropPosSet || ((activeX.FishEyeImageDecodeWidth > 0 && activeX.FishEyeImageDecodeWidth <= 640) || (activeX.VMREnable == 2)))
                 {
                     //歪補正無しに強制
                     ((AxWEBMEDIALib.AxWebMedia)activeX).FishEyeDecodeMode = 0;
                     activeX.SetFishEyeDecodeMaxRateForType(0);
-                    APLog.Print("Nx400", APLog.LogLevel.Information, "Nx400Component.SetFishEyeCrop() 魚眼 result=" + FdrageEnable + ", FishEyeImageDecodeWidth=" + activeX.FishEyeImageDecodeWidth);
+                    APLog.Print("Nx400", APLog.LogLevel.Information, "Nx400Component.SetFishEyeCrop() 魚眼 result=" + cropPosSet + ", FishEyeImageDecodeWidth=" + activeX.FishEyeImageDecodeWidth);
                     return;
                 }
 
