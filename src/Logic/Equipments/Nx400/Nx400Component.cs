@@ -1370,7 +1370,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     return;
                 }
 
-                int tmpImagecropInstallationStyle = 0; //イニシャル
+                int tmpPanoramaAngle = 0; //イニシャル
                 int tmpUpSideDown = 0; //イニシャル
                 double tmpcropStartAngle = 0;
                 double tmpcropUpDownAngle = 0;
@@ -1380,7 +1380,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 PanoramaInfo fishEyePanoramaInfo = activeX.GetFishEyePanoramaInfo();
                 if (fishEyePanoramaInfo != null)
                 {
-                    tmpImagecropInstallationStyle = fishEyePanoramaInfo.PanoramaAngle;
+                    tmpPanoramaAngle = fishEyePanoramaInfo.PanoramaAngle;
                     tmpUpSideDown = fishEyePanoramaInfo.WPanoramaUpsideDown;
                     tmpcropStartAngle = fishEyePanoramaInfo.WPanoramaAngle;
                 }
@@ -1407,7 +1407,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     case (int)FishCropType.Panorama:
                         activeX.VmdEnable = 1;
                         ((AxWEBMEDIALib.AxWebMedia)activeX).FishEyeInstallationStyle2 = 90;
-                        ImageCropStartAngle = tmpImagecropInstallationStyle * DEGREE_TO_RAD;
+                        ImageCropStartAngle = tmpPanoramaAngle * DEGREE_TO_RAD;
                         ImageCropStartAngle = FishEyeLimitAngle(ImageCropStartAngle, FISHEYE_PANORAMA_START_ANGLE_MIN, FISHEYE_PANORAMA_START_ANGLE_MAX);
                         ((AxWEBMEDIALib.AxWebMedia)activeX).FishEyePanoramaStartAngle = ImageCropStartAngle;
 
