@@ -64,17 +64,17 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 {
                     try
                     {
-                        int params_tmp;
+                        int port;
                         if (_cgiId != "ASR500_HealthCheck_Cgi")
                         {
-                            params_tmp = ((IndependEquipment)_equipment).HttpPort;
+                            port = ((IndependEquipment)_equipment).HttpPort;
                         }
                         else
                         {
-                            params_tmp = 80;
+                            port = 80;
                         }
 
-                        HttpConnection httpCon = new HttpConnection(((IndependEquipment)_equipment).HostName, params_tmp
+                        HttpConnection httpCon = new HttpConnection(((IndependEquipment)_equipment).HostName, port
                             , ((IndependEquipment)_equipment).ProxyName, ((IndependEquipment)_equipment).ProxyPort, ((IndependEquipment)_equipment).ProxySetting
                             , ((IndependEquipment)_equipment).UserName, ((IndependEquipment)_equipment).Password
                             , ((IndependEquipment)_equipment).SslFlag, ((IndependEquipment)_equipment).Authentication);
