@@ -937,7 +937,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             string messageId;
             if (message)
             {
-                messageId = SetMessageId(result);
+                messageId = GetMessageId(result);
             }
             else
             {
@@ -959,7 +959,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
         #region ネットワーク障害メッセージ取得
         /// <summary>ネットワーク障害メッセージ取得</summary>
-        private static string SetMessageId(LogOnResult result)
+        private static string GetMessageId(LogOnResult result)
         {
             String messagId;
 
