@@ -60,8 +60,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 			try
 			{
 				// 接続設定情報
-				int port = _equipment.HttpPort;
-				HttpConnection con = new HttpConnection(_equipment.HostName, port,
+				HttpConnection con = new HttpConnection(_equipment.HostName, _equipment.HttpPort,
 					_equipment.ProxyName, _equipment.ProxyPort, _equipment.ProxySetting,
 					_equipment.UserName, _equipment.Password, _equipment.SslFlag, _equipment.Authentication);
 
@@ -97,7 +96,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 				// 取得したFailOver情報を設定
 				_equipment.FailOverStatus = data.Item.FailOverStatus;
 				_equipment.FailOverNvrIndex = data.Item.NVRIndex;
-				for (int i = 0; i < 5; i++)
+				for (int i = 0; i < Nx400Component.FAILOVER_NVR_COUNT; i++)
 				{
 					if(data.Item.NvrList.ContainsKey(i + 1))
 					{

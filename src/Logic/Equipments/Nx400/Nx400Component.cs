@@ -594,8 +594,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     cls.ClearImage();
                     break;
                 case ERR_VIDEO_LOSS://カメラ未接続(ClearImage,表示更新)
-                    bool network = CheckFirstVideoLossError(cls.CameraId);
-                    FireNetworkErrorEvent(NetworkErrorStatus.No_Cameraimage, LogOnResult.ActiveXVideoLossError, cls.CameraId, network);
+                    FireNetworkErrorEvent(NetworkErrorStatus.No_Cameraimage, LogOnResult.ActiveXVideoLossError, cls.CameraId, CheckFirstVideoLossError(cls.CameraId));
                     break;
                 // 音声フォーマット相違エラー
                 case ERR_VOICE_FORMAT_CHANGE_G726:
@@ -938,7 +937,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             string messageId;
             if (message)
             {
-                messageId = SetMessageId(result);
+                messageId = GetMessageId(result);
             }
             else
             {
@@ -960,7 +959,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
         #region ネットワーク障害メッセージ取得
         /// <summary>ネットワーク障害メッセージ取得</summary>
-        private static string SetMessageId(LogOnResult result)
+        private static string GetMessageId(LogOnResult result)
         {
             String messagId;
 
@@ -1337,7 +1336,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
         public void SetFishEyeCrop(WebMediaActiveX activeX, bool getCropPos, bool vmdAreaMaxIni)
         {
             APLog.Print("Nx400", APLog.LogLevel.Information, "Nx400Component.SetFishEyeCrop() getCropPos=" + getCropPos + ", vmdAreaMaxIni=" + vmdAreaMaxIni);
-            bool FdrageEnable = false;
+            bool cropPosSet = false;
 
             //異常動き検出領域最大化
             if (vmdAreaMaxIni == true)
@@ -1350,28 +1349,28 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 ((AxWEBMEDIALib.AxWebMedia)activeX).FisyEyeCropMoveMode = 0;
                 for (int cropNumber = 1; cropNumber <= 4; cropNumber++)
                 {
-                    FdrageEnable = SetFishEyeCropForRegistry(activeX, cropNumber, getCropPos);	// レジストリ上の設定値に従って座標設定
-                    if (!FdrageEnable)
+                    cropPosSet = SetFishEyeCropForRegistry(activeX, cropNumber, getCropPos);	// レジストリ上の設定値に従って座標設定
+                    if (!cropPosSet)
                     {
-                        FdrageEnable = SetFishEyeCropForPitching(activeX, cropNumber);			// ピッチング値に従って座標設定
+                        cropPosSet = SetFishEyeCropForPitching(activeX, cropNumber);			// ピッチング値に従って座標設定
                     }
-                    if (!FdrageEnable)
+                    if (!cropPosSet)
                     {
-                        FdrageEnable = SetFishEyeCropForDefault(activeX, cropNumber);			// デフォルト座標設定
+                        cropPosSet = SetFishEyeCropForDefault(activeX, cropNumber);			// デフォルト座標設定
                     }
                 }
 
                 //歪補正前映像サイズチェック
-                if (!FdrageEnable || ((activeX.FishEyeImageDecodeWidth > 0 && activeX.FishEyeImageDecodeWidth <= 640) || (activeX.VMREnable == 2)))
+                if (!cropPosSet || ((activeX.FishEyeImageDecodeWidth > 0 && activeX.FishEyeImageDecodeWidth <= 640) || (activeX.VMREnable == 2)))
                 {
                     //歪補正無しに強制
                     ((AxWEBMEDIALib.AxWebMedia)activeX).FishEyeDecodeMode = 0;
                     activeX.SetFishEyeDecodeMaxRateForType(0);
-                    APLog.Print("Nx400", APLog.LogLevel.Information, "Nx400Component.SetFishEyeCrop() 魚眼 result=" + FdrageEnable + ", FishEyeImageDecodeWidth=" + activeX.FishEyeImageDecodeWidth);
+                    APLog.Print("Nx400", APLog.LogLevel.Information, "Nx400Component.SetFishEyeCrop() 魚眼 result=" + cropPosSet + ", FishEyeImageDecodeWidth=" + activeX.FishEyeImageDecodeWidth);
                     return;
                 }
 
-                int tmpImagecropInstallationStyle = 0; //イニシャル
+                int tmpPanoramaAngle = 0; //イニシャル
                 int tmpUpSideDown = 0; //イニシャル
                 double tmpcropStartAngle = 0;
                 double tmpcropUpDownAngle = 0;
@@ -1381,7 +1380,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 PanoramaInfo fishEyePanoramaInfo = activeX.GetFishEyePanoramaInfo();
                 if (fishEyePanoramaInfo != null)
                 {
-                    tmpImagecropInstallationStyle = fishEyePanoramaInfo.PanoramaAngle;
+                    tmpPanoramaAngle = fishEyePanoramaInfo.PanoramaAngle;
                     tmpUpSideDown = fishEyePanoramaInfo.WPanoramaUpsideDown;
                     tmpcropStartAngle = fishEyePanoramaInfo.WPanoramaAngle;
                 }
@@ -1408,7 +1407,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                     case (int)FishCropType.Panorama:
                         activeX.VmdEnable = 1;
                         ((AxWEBMEDIALib.AxWebMedia)activeX).FishEyeInstallationStyle2 = 90;
-                        ImageCropStartAngle = tmpImagecropInstallationStyle * DEGREE_TO_RAD;
+                        ImageCropStartAngle = tmpPanoramaAngle * DEGREE_TO_RAD;
                         ImageCropStartAngle = FishEyeLimitAngle(ImageCropStartAngle, FISHEYE_PANORAMA_START_ANGLE_MIN, FISHEYE_PANORAMA_START_ANGLE_MAX);
                         ((AxWEBMEDIALib.AxWebMedia)activeX).FishEyePanoramaStartAngle = ImageCropStartAngle;
 
