@@ -130,7 +130,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             string result = AnalyzeHelper.Find(cgiReturn, matchString, "\r\n");
             if (result != null)
             {
-                value = (string)result;
+                value = result;
                 return true;
             }
 
