@@ -60,8 +60,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
         {
             value = string.Empty;
             string str = string.Format(null, fmt, new object[] { ch });
-            string str2 = AnalyzeHelper.Find(cgiReturn, str, "\r\n");
-            value = str2;
+            value = AnalyzeHelper.Find(cgiReturn, str, "\r\n");
             return true;
         }
     }

@@ -83,8 +83,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
         {
             value = string.Empty;
             string valueKey = string.Format(null, fmt, ch);
-            string ret = AnalyzeHelper.Find(cgiReturn, valueKey, "\r\n");
-            value = ret;
+            value = AnalyzeHelper.Find(cgiReturn, valueKey, "\r\n");
             return true;
         }
     }

@@ -63,8 +63,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
                 }
             }
 
-            TerminalInfoData ret = new TerminalInfoData(callResult, terminalItems);
-            return ret;
+            return new TerminalInfoData(callResult, terminalItems);
         }
     }
 }
