@@ -477,13 +477,13 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 				throw new ArgumentNullException( "StartDownloadFiles ParameterErr" );
 			}
 
-			string fileterString = DownloadFiltering;
+			string filterString = DownloadFiltering;
 			string savefilter = string.Empty;
 
 			// FilterString作成
 			if( sdCheck )
 			{
-				fileterString = DownloadFilteringSD;
+				filterString = DownloadFilteringSD;
 				savefilter = FilteringSD;
 			}
 
@@ -501,15 +501,15 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 				string tempDownFile = "";
 
 				// 後ろから１番目の_の位置
-				int startUnderber = fileName.LastIndexOf( "_" );
+				int startUnderbar = fileName.LastIndexOf( "_" );
 				// 後ろから２番目の_の位置
-				startUnderber = fileName.LastIndexOf("_", startUnderber - 1);
+				startUnderbar = fileName.LastIndexOf("_", startUnderbar - 1);
 				// 後ろから3番目の_の位置
-				startUnderber = fileName.LastIndexOf("_", startUnderber - 1);
+				startUnderbar = fileName.LastIndexOf("_", startUnderbar - 1);
 
-                if (startUnderber > 0)
+                if (startUnderbar > 0)
                 {
-                    tempDownFile = fileName.Substring(startUnderber + 1);
+                    tempDownFile = fileName.Substring(startUnderbar + 1);
                 }
                 else
                 {
@@ -523,9 +523,9 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 					}
 				else{
 						// 複数フォルダ時はカメラ毎のサブフォルダに保存
-                        if (startUnderber > 0)
+                        if (startUnderbar > 0)
                         {
-                            cameraNo = fileName.Substring(0, startUnderber);
+                            cameraNo = fileName.Substring(0, startUnderbar);
                         }
                         else
                         {
@@ -543,11 +543,11 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 				// FTPパスの作成
                 if (!( ( Equipments.Common.IndependEquipment )_equipment ).ProxySetting)
                 {
-                    downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort + DownloadDirectoryName + tempDownFile.Insert(tempDownFile.LastIndexOf("."), fileterString);
+                    downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort + DownloadDirectoryName + tempDownFile.Insert(tempDownFile.LastIndexOf("."), filterString);
                 }
                 else
                 {
-                    downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort + "/user/HDR/MASTER_DATA/" + tempDownFile.Insert(tempDownFile.LastIndexOf("."), fileterString);
+                    downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort + "/user/HDR/MASTER_DATA/" + tempDownFile.Insert(tempDownFile.LastIndexOf("."), filterString);
                 }
 
 				no++;
@@ -583,7 +583,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 				throw new ArgumentNullException( "StartDownloadFiles ParameterErr" );
 			}
 
-			string fileterString = DownloadFiltering;
+			string filterString = DownloadFiltering;
 			string savefilter = string.Empty;
 			int result = 0;
 			long e = 0;
@@ -591,7 +591,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 			// FilterString作成
 			if( sdCheck )
 			{
-				fileterString = DownloadFilteringSD;
+				filterString = DownloadFilteringSD;
 				savefilter = FilteringSD;
 			}
 
@@ -610,15 +610,15 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
 				string tempDownFile = "";
 				// 後ろから1番目の_の位置
-				int startUnderber = fileName.LastIndexOf( "_" );
+				int startUnderbar = fileName.LastIndexOf( "_" );
 				// 後ろから2番目の_の位置
-				startUnderber = fileName.LastIndexOf("_", startUnderber - 1);
+				startUnderbar = fileName.LastIndexOf("_", startUnderbar - 1);
 				// 後ろから3番目の_の位置
-				startUnderber = fileName.LastIndexOf("_", startUnderber - 1);
+				startUnderbar = fileName.LastIndexOf("_", startUnderbar - 1);
 
-                if (startUnderber > 0)
+                if (startUnderbar > 0)
                 {
-                    tempDownFile = fileName.Substring(startUnderber + 1);
+                    tempDownFile = fileName.Substring(startUnderbar + 1);
                 }
                 else
                 {
@@ -628,12 +628,12 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
 				if( !( ( Equipments.Common.IndependEquipment )_equipment ).ProxySetting )
 				{
-					downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort + DownloadDirectoryName + tempDownFile.Insert(tempDownFile.LastIndexOf("."), fileterString);
+					downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort + DownloadDirectoryName + tempDownFile.Insert(tempDownFile.LastIndexOf("."), filterString);
 
 				}
 				else
 				{
-					downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort +"/user/HDR/MASTER_DATA/" + tempDownFile.Insert(tempDownFile.LastIndexOf("."), fileterString);
+					downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort +"/user/HDR/MASTER_DATA/" + tempDownFile.Insert(tempDownFile.LastIndexOf("."), filterString);
 				}
 
 				no++;
@@ -691,9 +691,9 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 							serverFileRequest.Credentials = new NetworkCredential( _equipment.FtpUserName, _equipment.FtpPassword );
 							serverFileRequest.Method = WebRequestMethods.Ftp.DownloadFile;
 
-							using( WebResponse respons = serverFileRequest.GetResponse() )
+							using( WebResponse response = serverFileRequest.GetResponse() )
 							{
-								using( Stream responseStream = respons.GetResponseStream() )
+								using( Stream responseStream = response.GetResponseStream() )
 								{
 									// ダウンロードファイル格納用ストリーム
 									destFileStream = new FileStream( saveFilePath[count], FileMode.Create );
@@ -1080,9 +1080,9 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 							serverFileRequest.Credentials = new NetworkCredential( _equipment.FtpUserName, _equipment.FtpPassword );
 							serverFileRequest.Method = WebRequestMethods.Ftp.DownloadFile;
 
-							using( WebResponse respons = serverFileRequest.GetResponse() )
+							using( WebResponse response = serverFileRequest.GetResponse() )
 							{
-								using( Stream responseStream = respons.GetResponseStream() )
+								using( Stream responseStream = response.GetResponseStream() )
 								{
 									// ダウンロードファイル格納用ストリーム
 									destFileStream = new FileStream( saveFileName[count], FileMode.Create );
