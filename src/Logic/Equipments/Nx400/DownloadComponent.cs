@@ -247,7 +247,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 				TimeSpan t = ET - ST;
 				int totalMinutes = ( int )t.TotalMinutes;
 				// ダウンロード時間のセット
-				string reciverDate = totalMinutes.ToString() + t.Seconds.ToString( "00" );
+				string downloadDuration = totalMinutes.ToString() + t.Seconds.ToString( "00" );
 
 				// ダウンロード時間取得
 				int maxInfoDLDurationTime = ConstantManager.Instance.GetAsInt( "NX400FTPInfoDownloadTime" );
@@ -275,7 +275,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 						if( downloadCount == downloadNum )
 						{
 							// 最終回は残りの時間
-							chkStr = ( int.Parse( reciverDate ) - maxInfoDLDurationTime * downloadNum * 100 ).ToString( "0000" );
+							chkStr = ( int.Parse( downloadDuration ) - maxInfoDLDurationTime * downloadNum * 100 ).ToString( "0000" );
 						}
 						else
 						{
@@ -345,7 +345,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             TimeSpan t = ET - ST;
 			int totalMinutes = ( int )t.TotalMinutes;
 			// ダウンロード時間のセット
-			string reciverDate = totalMinutes.ToString() + t.Seconds.ToString( "00" );
+			string downloadDuration = totalMinutes.ToString() + t.Seconds.ToString( "00" );
 
 			// ダウンロード時間取得
 			int maxDLDurationTime = ConstantManager.Instance.GetAsInt( "NX400FTPDownloadTime" );
@@ -373,7 +373,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 					if(downloadCount == downloadNum )
 					{
 					// 最終回は残りの時間
-						chkStr = ( int.Parse( reciverDate ) - maxDLDurationTime * downloadNum * 100 ).ToString( "0000" );
+						chkStr = ( int.Parse( downloadDuration ) - maxDLDurationTime * downloadNum * 100 ).ToString( "0000" );
 					}
 					else
 					{
@@ -493,7 +493,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 			string[] saveFilePath = new string[downloadFileNameList.Count];
 			string[] downloadFilePath = new string[downloadFileNameList.Count];
 			int no = 0;
-            string cameraNo = null;
+            string subFolder = null;
 
 			// 保存パス作成
 			foreach( string fileName in downloadFileNameList )
@@ -525,19 +525,19 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 						// 複数フォルダ時はカメラ毎のサブフォルダに保存
                         if (startUnderbar > 0)
                         {
-                            cameraNo = fileName.Substring(0, startUnderbar);
+                            subFolder = fileName.Substring(0, startUnderbar);
                         }
                         else
                         {
-                            cameraNo = ( ( IndependEquipment )_equipment ).HostName;
+                            subFolder = ( ( IndependEquipment )_equipment ).HostName;
                         }
 						
-						if(System.IO.Directory.Exists(path + "/" + cameraNo) == false)
+						if(System.IO.Directory.Exists(path + "/" + subFolder) == false)
 						{
-						System.IO.Directory.CreateDirectory(path + "/" + cameraNo);
+						System.IO.Directory.CreateDirectory(path + "/" + subFolder);
 						}
 					
-                        saveFilePath[no] = path + "/" + cameraNo + "/" + tempDownFile.Insert(tempDownFile.LastIndexOf("."), savefilter) + EndFileName;
+                        saveFilePath[no] = path + "/" + subFolder + "/" + tempDownFile.Insert(tempDownFile.LastIndexOf("."), savefilter) + EndFileName;
 				}
 
 				// FTPパスの作成
@@ -559,7 +559,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
 			// ダウンロードスレッド呼出
 			_asynResult =
-					ftpDelegate.BeginInvoke( saveFilePath, cameraNo,
+					ftpDelegate.BeginInvoke( saveFilePath, subFolder,
 							downloadFilePath, _equipment, path, viewerCheck,
 					null, null );
 		}
@@ -586,7 +586,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 			string filterString = DownloadFiltering;
 			string savefilter = string.Empty;
 			int result = 0;
-			long e = 0;
+			long fileSize = 0;
 
 			// FilterString作成
 			if( sdCheck )
@@ -639,7 +639,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 				no++;
 			}
 
-			e = 0;
+			fileSize = 0;
 			DownloadStatus status = DownloadStatus.FTPError;	//ftp
 			Boolean retryFlag = false;
 			List<string> errIdList = new List<string>();
@@ -732,7 +732,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 									}
 
 									// ファイルサイズ確認用
-									e = destFileStream.Length;
+									fileSize = destFileStream.Length;
 
 									if( destFileStream != null )
 									{
@@ -742,8 +742,8 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 									//うんちデータが取得できる場合があるのでクランプされたファイルにはダウンロード完了スタンプをつけない
 									string FileKind = saveFilePath[count].Substring( 0, saveFilePath[count].LastIndexOf( "." ) );
 									FileKind = FileKind.Substring( FileKind.LastIndexOf( "." ) );
-									if( ( FileKind == ImageFileExtension || FileKind == AudioFileExtension ) && e <= MinimumFileSize
-											|| FileKind == ImageInfoExtension && e <= 0 )
+									if( ( FileKind == ImageFileExtension || FileKind == AudioFileExtension ) && fileSize <= MinimumFileSize
+											|| FileKind == ImageInfoExtension && fileSize <= 0 )
 									{
 										status = DownloadStatus.FileDamage;
 										File.Delete( saveFilePath[count] );
@@ -982,7 +982,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 		{
 			APLog.Print( "Nx400", APLog.LogLevel.Debug, "DownLoadComponentNx400.FtpDownloadThread()" );
 
-			long e = 0;
+			long fileSize = 0;
 			DownloadStatus status = DownloadStatus.FTPError;
 			Boolean retryFlag = false;
 			ViewerCopyResult result = ViewerCopyResult.None;
@@ -1118,7 +1118,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
 										destFileStream.Write( buffer, 0, readSize );
 									}
-									e = destFileStream.Length;
+									fileSize = destFileStream.Length;
 
 									if( destFileStream != null )
 									{
@@ -1128,8 +1128,8 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 									//うんちデータが取得できる場合があるのでクランプされたファイルにはダウンロード完了スタンプをつけない
 									string FileKind = saveFileName[count].Substring( 0, saveFileName[count].LastIndexOf( "." ) );
 									FileKind = FileKind.Substring( FileKind.LastIndexOf( "." ) );
-									if( ( FileKind == ImageFileExtension || FileKind == AudioFileExtension ) && e <= MinimumFileSize
-											|| FileKind == ImageInfoExtension && e <= 0 )
+									if( ( FileKind == ImageFileExtension || FileKind == AudioFileExtension ) && fileSize <= MinimumFileSize
+											|| FileKind == ImageInfoExtension && fileSize <= 0 )
 									{
 										status = DownloadStatus.FileDamage;
 										File.Delete( saveFileName[count] );
