@@ -247,7 +247,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 				TimeSpan t = ET - ST;
 				int totalMinutes = ( int )t.TotalMinutes;
 				// ダウンロード時間のセット
-				string reciverDate = totalMinutes.ToString() + t.Seconds.ToString( "00" );
+				string downloadDuration = totalMinutes.ToString() + t.Seconds.ToString( "00" );
 
 				// ダウンロード時間取得
 				int maxInfoDLDurationTime = ConstantManager.Instance.GetAsInt( "NX400FTPInfoDownloadTime" );
@@ -275,7 +275,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 						if( downloadCount == downloadNum )
 						{
 							// 最終回は残りの時間
-							chkStr = ( int.Parse( reciverDate ) - maxInfoDLDurationTime * downloadNum * 100 ).ToString( "0000" );
+							chkStr = ( int.Parse( downloadDuration ) - maxInfoDLDurationTime * downloadNum * 100 ).ToString( "0000" );
 						}
 						else
 						{
@@ -345,7 +345,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
             TimeSpan t = ET - ST;
 			int totalMinutes = ( int )t.TotalMinutes;
 			// ダウンロード時間のセット
-			string reciverDate = totalMinutes.ToString() + t.Seconds.ToString( "00" );
+			string downloadDuration = totalMinutes.ToString() + t.Seconds.ToString( "00" );
 
 			// ダウンロード時間取得
 			int maxDLDurationTime = ConstantManager.Instance.GetAsInt( "NX400FTPDownloadTime" );
@@ -373,7 +373,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 					if(downloadCount == downloadNum )
 					{
 					// 最終回は残りの時間
-						chkStr = ( int.Parse( reciverDate ) - maxDLDurationTime * downloadNum * 100 ).ToString( "0000" );
+						chkStr = ( int.Parse( downloadDuration ) - maxDLDurationTime * downloadNum * 100 ).ToString( "0000" );
 					}
 					else
 					{
@@ -477,13 +477,13 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 				throw new ArgumentNullException( "StartDownloadFiles ParameterErr" );
 			}
 
-			string fileterString = DownloadFiltering;
+			string filterString = DownloadFiltering;
 			string savefilter = string.Empty;
 
 			// FilterString作成
 			if( sdCheck )
 			{
-				fileterString = DownloadFilteringSD;
+				filterString = DownloadFilteringSD;
 				savefilter = FilteringSD;
 			}
 
@@ -493,7 +493,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 			string[] saveFilePath = new string[downloadFileNameList.Count];
 			string[] downloadFilePath = new string[downloadFileNameList.Count];
 			int no = 0;
-            string cameraNo = null;
+            string subFolder = null;
 
 			// 保存パス作成
 			foreach( string fileName in downloadFileNameList )
@@ -501,15 +501,15 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 				string tempDownFile = "";
 
 				// 後ろから１番目の_の位置
-				int startUnderber = fileName.LastIndexOf( "_" );
+				int startUnderbar = fileName.LastIndexOf( "_" );
 				// 後ろから２番目の_の位置
-				startUnderber = fileName.LastIndexOf("_", startUnderber - 1);
+				startUnderbar = fileName.LastIndexOf("_", startUnderbar - 1);
 				// 後ろから3番目の_の位置
-				startUnderber = fileName.LastIndexOf("_", startUnderber - 1);
+				startUnderbar = fileName.LastIndexOf("_", startUnderbar - 1);
 
-                if (startUnderber > 0)
+                if (startUnderbar > 0)
                 {
-                    tempDownFile = fileName.Substring(startUnderber + 1);
+                    tempDownFile = fileName.Substring(startUnderbar + 1);
                 }
                 else
                 {
@@ -523,31 +523,31 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 					}
 				else{
 						// 複数フォルダ時はカメラ毎のサブフォルダに保存
-                        if (startUnderber > 0)
+                        if (startUnderbar > 0)
                         {
-                            cameraNo = fileName.Substring(0, startUnderber);
+                            subFolder = fileName.Substring(0, startUnderbar);
                         }
                         else
                         {
-                            cameraNo = ( ( IndependEquipment )_equipment ).HostName;
+                            subFolder = ( ( IndependEquipment )_equipment ).HostName;
                         }
 						
-						if(System.IO.Directory.Exists(path + "/" + cameraNo) == false)
+						if(System.IO.Directory.Exists(path + "/" + subFolder) == false)
 						{
-						System.IO.Directory.CreateDirectory(path + "/" + cameraNo);
+						System.IO.Directory.CreateDirectory(path + "/" + subFolder);
 						}
 					
-                        saveFilePath[no] = path + "/" + cameraNo + "/" + tempDownFile.Insert(tempDownFile.LastIndexOf("."), savefilter) + EndFileName;
+                        saveFilePath[no] = path + "/" + subFolder + "/" + tempDownFile.Insert(tempDownFile.LastIndexOf("."), savefilter) + EndFileName;
 				}
 
 				// FTPパスの作成
                 if (!( ( Equipments.Common.IndependEquipment )_equipment ).ProxySetting)
                 {
-                    downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort + DownloadDirectoryName + tempDownFile.Insert(tempDownFile.LastIndexOf("."), fileterString);
+                    downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort + DownloadDirectoryName + tempDownFile.Insert(tempDownFile.LastIndexOf("."), filterString);
                 }
                 else
                 {
-                    downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort + "/user/HDR/MASTER_DATA/" + tempDownFile.Insert(tempDownFile.LastIndexOf("."), fileterString);
+                    downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort + "/user/HDR/MASTER_DATA/" + tempDownFile.Insert(tempDownFile.LastIndexOf("."), filterString);
                 }
 
 				no++;
@@ -559,7 +559,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
 			// ダウンロードスレッド呼出
 			_asynResult =
-					ftpDelegate.BeginInvoke( saveFilePath, cameraNo,
+					ftpDelegate.BeginInvoke( saveFilePath, subFolder,
 							downloadFilePath, _equipment, path, viewerCheck,
 					null, null );
 		}
@@ -583,15 +583,15 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 				throw new ArgumentNullException( "StartDownloadFiles ParameterErr" );
 			}
 
-			string fileterString = DownloadFiltering;
+			string filterString = DownloadFiltering;
 			string savefilter = string.Empty;
 			int result = 0;
-			long e = 0;
+			long fileSize = 0;
 
 			// FilterString作成
 			if( sdCheck )
 			{
-				fileterString = DownloadFilteringSD;
+				filterString = DownloadFilteringSD;
 				savefilter = FilteringSD;
 			}
 
@@ -610,15 +610,15 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
 				string tempDownFile = "";
 				// 後ろから1番目の_の位置
-				int startUnderber = fileName.LastIndexOf( "_" );
+				int startUnderbar = fileName.LastIndexOf( "_" );
 				// 後ろから2番目の_の位置
-				startUnderber = fileName.LastIndexOf("_", startUnderber - 1);
+				startUnderbar = fileName.LastIndexOf("_", startUnderbar - 1);
 				// 後ろから3番目の_の位置
-				startUnderber = fileName.LastIndexOf("_", startUnderber - 1);
+				startUnderbar = fileName.LastIndexOf("_", startUnderbar - 1);
 
-                if (startUnderber > 0)
+                if (startUnderbar > 0)
                 {
-                    tempDownFile = fileName.Substring(startUnderber + 1);
+                    tempDownFile = fileName.Substring(startUnderbar + 1);
                 }
                 else
                 {
@@ -628,18 +628,18 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
 				if( !( ( Equipments.Common.IndependEquipment )_equipment ).ProxySetting )
 				{
-					downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort + DownloadDirectoryName + tempDownFile.Insert(tempDownFile.LastIndexOf("."), fileterString);
+					downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort + DownloadDirectoryName + tempDownFile.Insert(tempDownFile.LastIndexOf("."), filterString);
 
 				}
 				else
 				{
-					downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort +"/user/HDR/MASTER_DATA/" + tempDownFile.Insert(tempDownFile.LastIndexOf("."), fileterString);
+					downloadFilePath[no] = "ftp://" + ( ( Equipments.Common.IndependEquipment )_equipment ).HostName + ":" + _equipment.FtpPort +"/user/HDR/MASTER_DATA/" + tempDownFile.Insert(tempDownFile.LastIndexOf("."), filterString);
 				}
 
 				no++;
 			}
 
-			e = 0;
+			fileSize = 0;
 			DownloadStatus status = DownloadStatus.FTPError;	//ftp
 			Boolean retryFlag = false;
 			List<string> errIdList = new List<string>();
@@ -691,9 +691,9 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 							serverFileRequest.Credentials = new NetworkCredential( _equipment.FtpUserName, _equipment.FtpPassword );
 							serverFileRequest.Method = WebRequestMethods.Ftp.DownloadFile;
 
-							using( WebResponse respons = serverFileRequest.GetResponse() )
+							using( WebResponse response = serverFileRequest.GetResponse() )
 							{
-								using( Stream responseStream = respons.GetResponseStream() )
+								using( Stream responseStream = response.GetResponseStream() )
 								{
 									// ダウンロードファイル格納用ストリーム
 									destFileStream = new FileStream( saveFilePath[count], FileMode.Create );
@@ -732,7 +732,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 									}
 
 									// ファイルサイズ確認用
-									e = destFileStream.Length;
+									fileSize = destFileStream.Length;
 
 									if( destFileStream != null )
 									{
@@ -742,8 +742,8 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 									//うんちデータが取得できる場合があるのでクランプされたファイルにはダウンロード完了スタンプをつけない
 									string FileKind = saveFilePath[count].Substring( 0, saveFilePath[count].LastIndexOf( "." ) );
 									FileKind = FileKind.Substring( FileKind.LastIndexOf( "." ) );
-									if( ( FileKind == ImageFileExtension || FileKind == AudioFileExtension ) && e <= MinimumFileSize
-											|| FileKind == ImageInfoExtension && e <= 0 )
+									if( ( FileKind == ImageFileExtension || FileKind == AudioFileExtension ) && fileSize <= MinimumFileSize
+											|| FileKind == ImageInfoExtension && fileSize <= 0 )
 									{
 										status = DownloadStatus.FileDamage;
 										File.Delete( saveFilePath[count] );
@@ -982,7 +982,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 		{
 			APLog.Print( "Nx400", APLog.LogLevel.Debug, "DownLoadComponentNx400.FtpDownloadThread()" );
 
-			long e = 0;
+			long fileSize = 0;
 			DownloadStatus status = DownloadStatus.FTPError;
 			Boolean retryFlag = false;
 			ViewerCopyResult result = ViewerCopyResult.None;
@@ -1080,9 +1080,9 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 							serverFileRequest.Credentials = new NetworkCredential( _equipment.FtpUserName, _equipment.FtpPassword );
 							serverFileRequest.Method = WebRequestMethods.Ftp.DownloadFile;
 
-							using( WebResponse respons = serverFileRequest.GetResponse() )
+							using( WebResponse response = serverFileRequest.GetResponse() )
 							{
-								using( Stream responseStream = respons.GetResponseStream() )
+								using( Stream responseStream = response.GetResponseStream() )
 								{
 									// ダウンロードファイル格納用ストリーム
 									destFileStream = new FileStream( saveFileName[count], FileMode.Create );
@@ -1118,7 +1118,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 
 										destFileStream.Write( buffer, 0, readSize );
 									}
-									e = destFileStream.Length;
+									fileSize = destFileStream.Length;
 
 									if( destFileStream != null )
 									{
@@ -1128,8 +1128,8 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Nx400
 									//うんちデータが取得できる場合があるのでクランプされたファイルにはダウンロード完了スタンプをつけない
 									string FileKind = saveFileName[count].Substring( 0, saveFileName[count].LastIndexOf( "." ) );
 									FileKind = FileKind.Substring( FileKind.LastIndexOf( "." ) );
-									if( ( FileKind == ImageFileExtension || FileKind == AudioFileExtension ) && e <= MinimumFileSize
-											|| FileKind == ImageInfoExtension && e <= 0 )
+									if( ( FileKind == ImageFileExtension || FileKind == AudioFileExtension ) && fileSize <= MinimumFileSize
+											|| FileKind == ImageInfoExtension && fileSize <= 0 )
 									{
 										status = DownloadStatus.FileDamage;
 										File.Delete( saveFileName[count] );
