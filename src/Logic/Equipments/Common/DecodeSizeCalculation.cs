@@ -267,7 +267,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Common
         /// </summary>
         public static int GetMpeg4DecModeForRecorder(int screenNumber, int monitor, AreaLayoutType layoutType, AreaQuoridorType quoridorType)
         {
-            bool full = screenNumber <= 1 || layoutType == AreaLayoutType.Half || quoridorType == AreaQuoridorType.Exist;
+            bool full = screenNumber <= (int)DecodeSizeCalculation.PanelCount.OneScreen || layoutType == AreaLayoutType.Half || quoridorType == AreaQuoridorType.Exist;
             return (int)(full ? Mpeg4DecMode.Full30fpsAll : Mpeg4DecMode.Quad15fpsAll);
         }
     }
