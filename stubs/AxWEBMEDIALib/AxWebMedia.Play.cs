@@ -220,7 +220,7 @@ namespace AxWEBMEDIALib
                 PlayRequestUrl = builder.Uri.AbsoluteUri;
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(builder.Uri);
                 request.Timeout = 5000;
-                request.Proxy = AccessType == 1 && !string.IsNullOrEmpty(ProxyName) ? new WebProxy(ProxyName, ProxyPort) : null;
+                request.Proxy = AccessType == ACCESS_PROXY && !string.IsNullOrEmpty(ProxyName) ? new WebProxy(ProxyName, ProxyPort) : null;
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                 {
