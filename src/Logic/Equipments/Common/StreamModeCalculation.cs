@@ -19,7 +19,7 @@ namespace Lorvolin.Bus.Asx.Logic.Equipments.Common
         /// <param name="frameRate">フレームレート</param>
         public static void GetStreamMode(int screenNumber, ref int bitRate, ref int resolution, ref string quality, ref int frameRate)
         {
-            APLog.Print("Common", APLog.LogLevel.Debug, "StreamModeCalculation.GetSreamMode() screenNumber=" + screenNumber);
+            APLog.Print("Common", APLog.LogLevel.Debug, "StreamModeCalculation.GetStreamMode() screenNumber=" + screenNumber);
             if (screenNumber <= (int)DecodeSizeCalculation.PanelCount.OneScreen)
             {
                 return;
